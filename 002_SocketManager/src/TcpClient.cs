@@ -322,7 +322,7 @@ namespace SocketManager
         {
             if (m_clientSocket == null)
             {
-                return true;
+                return false;
             }
             try
             {

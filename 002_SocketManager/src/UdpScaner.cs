@@ -136,8 +136,7 @@ namespace SocketManager
         }
 
         /// <summary>
-        /// Stays non-empty once set and is never reset here, so later scans return the first
-        /// address found.
+        /// The address that echoed the code in the current scan; udpScan clears it first.
         /// </summary>
         private static string serverAddr = "";
 
@@ -236,6 +235,7 @@ namespace SocketManager
             }
             Logcat.Log("UdpScaner CloseClient  has2===" + has);
             MatchCode = code;
+            serverAddr = "";
             Client = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             Client.Bind(new IPEndPoint(IPAddress.Any, 9002));
             threadClientRecv = new Thread(ClientRecvMsg);
