@@ -76,6 +76,7 @@ namespace TelneTor.MsgManager
             }
 
             transFilesServer = new TransFile();
+            transFilesServer.OnRevFileName = name => fileNameFunc?.Invoke(name);
 
             transFilesServer.OnProgrssInfo = delegate (long totalSize, long curCompletedLength, long curFlow)
             {
