@@ -12,7 +12,8 @@ namespace ToolManager
         private static string modal = null;
 
         /// <summary>
-        /// The model name (Win32_ComputerSystem.Model), or "" when it can't be read.
+        /// The model name (Win32_ComputerSystem.Model), or the computer's name when WMI can't
+        /// tell it.
         /// </summary>
         public static string Modal
         {
@@ -21,6 +22,7 @@ namespace ToolManager
                 if (modal == null)
                 {
                     modal = ReadWmi("Win32_ComputerSystem", "Model");
+                    if (modal == "") modal = Environment.MachineName;
                 }
                 return modal;
             }

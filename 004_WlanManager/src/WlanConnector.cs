@@ -8,7 +8,7 @@ using Windows.Foundation;
 using Windows.Networking;
 using Windows.Networking.Connectivity;
 using ToolManager;
-using WlanLinker;
+using static WlanManager.WlanLinker;
 
 namespace WlanManager
 {
@@ -140,7 +140,7 @@ namespace WlanManager
             StopConncet();
             // Manual reconnection means the adapter will not rejoin this network on its own after
             // the connection drops. This call needs ScanStart to have set the adapter first.
-            var result = await firstWiFiAdapter.ConnectAsync(data.point, WiFiReconnectionKind.Manual);
+            var result = await firstWiFiAdapter.ConnectAsync((WiFiAvailableNetwork)data.point, WiFiReconnectionKind.Manual);
             Logcat.Log("result ConnectionStatus ==" + result.ConnectionStatus);
 
             return result;

@@ -413,7 +413,7 @@ namespace WlanManager
                     // Some error has caused Ad to abort. Ad needs to be stopped and started again if needed for new connection.
                     Logcat.Log("WiFiDirectAdvertisementPublisherStatus.Aborted");
 
-                    publisher.Start();
+                    sender.Start();
                     break;
             }
         }
@@ -462,7 +462,7 @@ namespace WlanManager
                 {
                     if (NetworkOperatorTetheringManager.ClientCount==0)
                     {
-                        Logcat.Log("NetworkOperatorTetheringManager.ClientCount != 0");
+                        Logcat.Log("NetworkOperatorTetheringManager.ClientCount == 0");
                         WfdDeviceListener?.Invoke(null, 2);
                         break;
                     }

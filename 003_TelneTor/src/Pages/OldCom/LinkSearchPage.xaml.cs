@@ -49,19 +49,19 @@ namespace TelneTor.Pages.OldCom
             ToolManager.Logcat.Log("WiFiDirectAdListener======" + state.ToString());
             switch (state)
             {
-                case WlanCreator.WiFiAdvertMessage.PASS_WORD_CREATE:
+                case WlanCreator.WiFiAdvertMessage.WifiOpening:
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
                     {
                         WifiToast.Visibility = Visibility.Visible;
                     }));
                     break;
-                case WlanCreator.WiFiAdvertMessage.SERVICE_CREATE:
+                case WlanCreator.WiFiAdvertMessage.WifiOpen:
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
                     {
                         WifiToast.Visibility = Visibility.Collapsed;
                     }));
                     break;
-                case WlanCreator.WiFiAdvertMessage.CREATE_FAIL:
+                case WlanCreator.WiFiAdvertMessage.WifiNone:
                     Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
                     {
                         ParentPage.PageTurn("PrePage");
