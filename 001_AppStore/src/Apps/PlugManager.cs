@@ -6,7 +6,7 @@ using System.Threading;
 
 namespace AppStore.Apps
 {
-    class PlugManager
+    public class PlugManager
     {
 
         static PlugManager plugManager;
