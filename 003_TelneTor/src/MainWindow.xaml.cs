@@ -184,7 +184,7 @@ namespace TelneTor
                     RevManager.TaskHasComplete = true;
                     // Wi-Fi connection drops and QuitByDisnet report one event id; device and
                     // socket drops report the other.
-                    OneTraceTools.SendEventExpose((from == DisNetMsgFrom.WlanConnectionNotification || from == DisNetMsgFrom.QuitByDisnet) ? "1327.1.0.1.33214" : "1327.1.0.1.33202");
+                    OneTraceToolsEx.SendEventExpose((from == DisNetMsgFrom.WlanConnectionNotification || from == DisNetMsgFrom.QuitByDisnet) ? "1327.1.0.1.33214" : "1327.1.0.1.33202");
                     DialogUtils.ShowTipDialog("新旧机连接已中断或不稳定，请重启新机和旧机上的换机助手再次尝试。部分文件已迁移成功，重新连接后可继续迁移。", "立即退出", "提示", "");
                     // Waits only when StopTrance reports that task info still has to be saved.
                     if (bPostSave)
@@ -533,9 +533,9 @@ namespace TelneTor
             {
                 if (MainPage.Content is MigInPage || MainPage.Content is MigOutPage)
                 {
-                    OneTraceTools.SendEventExpose((MainPage.Content is MigOutPage) ? "1327.1.0.1.33200" : "1327.1.0.1.33212");
+                    OneTraceToolsEx.SendEventExpose((MainPage.Content is MigOutPage) ? "1327.1.0.1.33200" : "1327.1.0.1.33212");
                     bool bReturn = DialogUtils.ShowTipDialog("已有部分文件迁移成功，退出后需要重新配对连接，是否退出？", "确认", "提示", "取消");
-                    OneTraceTools.SendEventClick((MainPage.Content is MigOutPage) ? "1327.1.0.1..33201" : "1327.1.0.1.33213", bReturn ? "确认" : "取消");
+                    OneTraceToolsEx.SendEventClick((MainPage.Content is MigOutPage) ? "1327.1.0.1..33201" : "1327.1.0.1.33213", bReturn ? "确认" : "取消");
                     if (bReturn == false)
                     { 
                         e.Cancel = true;

@@ -9,7 +9,7 @@ namespace HjSocket.Utils
     /// length and resume offset, the receiver's answer (offset to start at, Skip or Refused), the
     /// bytes in length-prefixed chunks ended by an empty one, and the receiver's result.
     /// </summary>
-    internal class Wire
+    public class Wire
     {
         public const int Port = 8899;
         public const int EndOfSession = -1;

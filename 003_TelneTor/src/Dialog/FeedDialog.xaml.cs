@@ -44,7 +44,7 @@ namespace TelneTor.Dialog
 
             // Both texts are RSA-encrypted before sending; a null result is treated as a network
             // failure and the dialog stays open.
-            MagicNet net = MagicNet.EncRAInsert(Strings.RSAEncrypt(QsInput.Text), Strings.RSAEncrypt(MobileInput.Text));
+            string net = MagicNet.EncRAInsert(Strings.RSAEncrypt(QsInput.Text), Strings.RSAEncrypt(MobileInput.Text));
             if (net == null)
             {
                 DialogUtils.ShowToast("网络异常，请确认网络连接状态");

@@ -321,7 +321,7 @@ namespace TelneTor.MsgManager
                                {
                                    HasShowTipDialog = 1;
 
-                                   Utils.OneTraceTools.SendEventExpose("1327.1.0.1.33209");
+                                   Utils.OneTraceToolsEx.SendEventExpose("1327.1.0.1.33209");
 
                                    DialogUtils.ShowNotifyDialog("请确保电源连接，避免迁移数据过程中电量耗尽，造成迁移失败。", "请连接电源");
 

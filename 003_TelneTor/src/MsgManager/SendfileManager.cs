@@ -9,7 +9,6 @@ using System.Windows.Threading;
 using System.Threading;
 using System.Runtime.CompilerServices;
 using System.Net.NetworkInformation;
-using TelneTor.Msg;
 using TelneTor.Pages.OldCom;
 using TelneTor.Data;
 using TelneTor.Utils;
@@ -137,6 +136,8 @@ namespace TelneTor.MsgManager
             }
             SendInfoUpDataFunc = func;
             SendStateChangedFunc = changed;
+            TaskStopType = StopNone;
+            appNeedSendCountSet = false;
             // The transfer client must exist before the state change is raised, because handlers
             // of that change start pushes through transFile.
             StartTransTask(); 
@@ -1341,7 +1342,7 @@ namespace TelneTor.MsgManager
                 }
                 // A task saved while idle or still counting has nothing to resume, so it is
                 // reported as absent.
-                if (save.TheState == TheTaskState.Idle || save.TheState == TheTaskState.CountFile)
+                if (save.TheState == TheTaskState.Idel || save.TheState == TheTaskState.CountFile)
                 {
                     return false;
                 }
@@ -1368,6 +1369,8 @@ namespace TelneTor.MsgManager
                 ResetAppData(save.TheAppList, TheTaskInfo.TheAppShowList);
                 TheTaskInfo.UserDataList = UserManager.Instance.UserDataList;
                 ResetUserData(save.TheUseList, TheTaskInfo.UserDataList);
+                TheTaskInfo.TheFiles = FileManager.TheFiles;
+                ResetFilesData(save.TheFiles, TheTaskInfo.TheFiles);
                 TheTaskInfo.HasAppSend = save.HasAppSend;
                 TheTaskInfo.HasSysSend = save.HasSysSend;
                 TheTaskInfo.CurSendAppIndex = save.CurSendAppIndex;

@@ -2,12 +2,8 @@ using System.Runtime.Serialization;
 using System.Runtime.Serialization.Json;
 using System.Windows;
 using TelneTor.Data;
-using TelneTor.Phone;
 using ToolManager;
-using TelneTor.GuzzlePort;
-using DataModel;
 using System.Reflection.Emit;
-using static System.Windows.Forms.VisualStyles.VisualStyleElement;
 
 namespace TelneTor.Utils
 {

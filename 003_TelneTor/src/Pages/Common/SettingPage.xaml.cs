@@ -4,8 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TelneTor.Control;
 using TelneTor.MsgDeal;
-using TelneTor.WifiManager;
-using TelneTor.WifiManager.UseWifi;
 
 namespace TelneTor.Pages.Common
 {

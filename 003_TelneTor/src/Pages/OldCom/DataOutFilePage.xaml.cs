@@ -5,7 +5,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TelneTor.MsgDeal;
 using TelneTor.MsgManager;
-using TelneTor.Pages.NewCom.EventPage;
 
 namespace TelneTor.Pages.OldCom
 {

@@ -71,7 +71,7 @@ namespace TelneTor.Pages.OldCom
             // Assigned after every field is filled so the bindings read complete values.
             DataContext = showData;
             // Ticks divided by 10000 give milliseconds, and bytes divided by 1024 twice give MiB.
-            OneTraceTools.SendEventFinish((int)(totalTimeLong / 10000), (int)(TheTaskInfo.HasSendCount), (int)(TheTaskInfo.HasSetAppCount), (int)(TheTaskInfo.HasSetSysCount), (TheTaskInfo.HasSendSize/1024/1024), TheTaskInfo.FailFiles.Count, TheTaskInfo.FailAppList.Count, TheTaskInfo.FailSysList.Count, SendFileManager.TargetModal);
+            OneTraceToolsEx.SendEventFinish((int)(totalTimeLong / 10000), (int)(TheTaskInfo.HasSendCount), (int)(TheTaskInfo.HasSetAppCount), (int)(TheTaskInfo.HasSetSysCount), (TheTaskInfo.HasSendSize/1024/1024), TheTaskInfo.FailFiles.Count, TheTaskInfo.FailAppList.Count, TheTaskInfo.FailSysList.Count, SendFileManager.TargetModal);
         }
         private void FailFileBtn_Click(object sender, RoutedEventArgs e)
         {
@@ -85,7 +85,7 @@ namespace TelneTor.Pages.OldCom
 
         private void ContinueBtn_Click(object sender, RoutedEventArgs e)
         {
-            OneTraceTools.SendEventClick("1327.1.0.1.33205", "继续迁移");
+            OneTraceToolsEx.SendEventClick("1327.1.0.1.33205", "继续迁移");
             // Restarting needs a live TCP link; without one, the page turns to the disconnect
             // page.
             if (TcpLinker.CheckConnected())
@@ -100,7 +100,7 @@ namespace TelneTor.Pages.OldCom
 
         private void QuitBtn_Click(object sender, RoutedEventArgs e)
         {
-            OneTraceTools.SendEventClick("1327.1.0.1.33205", "退出");
+            OneTraceToolsEx.SendEventClick("1327.1.0.1.33205", "退出");
             (Application.Current.MainWindow as MainWindow).CloseTheWindow();
         }
 

@@ -20,13 +20,13 @@ namespace TelneTor.Pages.OldCom
         }
         private void RetryBtn_Click(object sender, RoutedEventArgs e)
         {
-            OneTraceTools.SendEventClick("1327.0.0.0.33193", "重新连接");
+            OneTraceToolsEx.SendEventClick("1327.0.0.0.33193", "重新连接");
             ParentPage.PageTurn("PrePage", null);
         }
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             // Reports a failed connection each time this page loads.
-            OneTraceTools.SendEventConnect("1327.0.0.0.33189", "失败");
+            OneTraceToolsEx.SendEventConnect("1327.0.0.0.33189", "失败");
         }
     }
 }

@@ -54,13 +54,13 @@ namespace TelneTor.Pages.OldCom
 
         private void PreBtn_Click(object sender, RoutedEventArgs e)
         {
-            OneTraceTools.SendEventClick("1327.1.0.1.33190", "上一步");
+            OneTraceToolsEx.SendEventClick("1327.1.0.1.33190", "上一步");
             ParentPage.PageTurn("PrePage", null);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            OneTraceTools.SendEventClick("1327.1.0.1.33190", "继续");
+            OneTraceToolsEx.SendEventClick("1327.1.0.1.33190", "继续");
             // Passes the selected index, which can be -1 if nothing is selected.
             ParentPage.PageTurn("Connect", PointListBox.SelectedIndex);
         }

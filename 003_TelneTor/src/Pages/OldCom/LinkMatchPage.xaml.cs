@@ -35,12 +35,12 @@ namespace TelneTor.Pages.OldCom
             MatchNum5.Content = RealPoint.code.Substring(5, 1);
 
             // Reaching this page counts as a successful connection.
-            OneTraceTools.SendEventConnect("1327.0.0.0.33189", "成功");
+            OneTraceToolsEx.SendEventConnect("1327.0.0.0.33189", "成功");
         }
 
         private void PreBtn_Click(object sender, RoutedEventArgs e)
         {
-            OneTraceTools.SendEventClick("1327.1.0.1.33192", "上一步");
+            OneTraceToolsEx.SendEventClick("1327.1.0.1.33192", "上一步");
             ParentPage.PageTurn("PrePage", null);
         }
 
@@ -65,7 +65,7 @@ namespace TelneTor.Pages.OldCom
         }
         private void NextBtn_Click(object sender, RoutedEventArgs e)
         {
-            OneTraceTools.SendEventClick("1327.1.0.1.33192", "继续");
+            OneTraceToolsEx.SendEventClick("1327.1.0.1.33192", "继续");
             // Disabled so the connection cannot be started twice; it is not re-enabled here.
             NextBtn.IsEnabled = false;
             new System.Threading.Thread(delegate ()

@@ -8,12 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Threading;
-using static TelneTor.Utils.NetUtils;
 using static WlanManager.WlanLinker;
-using static TelneTor.Utils.DataUtils;
 using System.Net.NetworkInformation;
-using static TelneTor.Utils.ActionLogUtils;
-using static Collect.collectManager;
 
 namespace TelneTor.Pages.OldCom
 {

@@ -17,7 +17,7 @@ namespace TelneTor.Pages.OldCom
         /// <summary>
         /// Set by DealTaskCanel from the warning dialog before CancelOrClearTask reads it.
         /// </summary>
-        int CancelMode; //0 break,1 cancel
+        int CancelMode; //0 cancel,1 break
         public string targetName = "";
 
         public MigOutPage()
@@ -41,14 +41,14 @@ namespace TelneTor.Pages.OldCom
         }
 
         /// <summary>
-        /// Stopping runs on a background thread so the UI is not blocked. Only 1 sends CANCEL; any
+        /// Stopping runs on a background thread so the UI is not blocked. Only 0 sends CANCEL; any
         /// other value sends BREAK.
         /// </summary>
         private void CancelOrClearTask()
         {
             new Thread(new ThreadStart(delegate
             {
-                if (CancelMode == 1)
+                if (CancelMode == 0)
                 {
                     MsgManager.SendFileManager.StopTrance(AskCloseType.CANCEL);
                 }
@@ -63,15 +63,15 @@ namespace TelneTor.Pages.OldCom
         private void CancelMigBtn_Click(object sender, RoutedEventArgs e)
         {
             // Sent before the dialog, whichever choice follows.
-            OneTraceTools.SendEventCancelMig();
+            OneTraceToolsEx.SendEventCancelMig();
             if (DialogUtils.ShowWarningDialog(DealTaskCanel))
             {
-                OneTraceTools.SendEventClick("1327.1.0.1.33198", "确定-" + (CancelMode == 0 ? "取消迁移" : "中断迁移"));
+                OneTraceToolsEx.SendEventClick("1327.1.0.1.33198", "确定-" + (CancelMode == 0 ? "取消迁移" : "中断迁移"));
                 CancelOrClearTask();
             }
             else
             {
-                OneTraceTools.SendEventClick("1327.1.0.1.33198", "继续迁移");
+                OneTraceToolsEx.SendEventClick("1327.1.0.1.33198", "继续迁移");
             }
         }
     }

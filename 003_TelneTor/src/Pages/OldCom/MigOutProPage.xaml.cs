@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Threading; //加载dis线程用
 using System.Threading; //开线程
 using TelneTor.Utils;
-using TelneTor.Navigation;
 using TelneTor.Data;
 using TelneTor.MsgManager;
 
