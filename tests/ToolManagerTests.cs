@@ -5,6 +5,7 @@ using Xunit;
 
 namespace TelneTor.Tests
 {
+    [Collection("store")]
     public class ToolManagerTests
     {
         [Fact]
