@@ -74,32 +74,46 @@ namespace AppStore.Apps
         /// <summary>The install folder of the app named so, from the uninstall entries, or null.</summary>
         public string CheckAppPath(string name)
         {
-            foreach (var view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
+            foreach (var app in InstalledApps())
             {
-                try
+                if (name.Equals(app.Key)) return app.Value;
+            }
+            return null;
+        }
+
+        /// <summary>The programs of the uninstall entries (machine and user): display name and install folder.</summary>
+        public static List<KeyValuePair<string, string>> InstalledApps()
+        {
+            var apps = new List<KeyValuePair<string, string>>();
+            foreach (var hive in new[] { RegistryHive.LocalMachine, RegistryHive.CurrentUser })
+            {
+                foreach (var view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
                 {
-                    using (var root = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, view))
-                    using (var uninstall = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"))
+                    try
                     {
-                        if (uninstall == null) continue;
-                        foreach (string sub in uninstall.GetSubKeyNames())
+                        using (var root = RegistryKey.OpenBaseKey(hive, view))
+                        using (var uninstall = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"))
                         {
-                            using (var app = uninstall.OpenSubKey(sub))
+                            if (uninstall == null) continue;
+                            foreach (string sub in uninstall.GetSubKeyNames())
                             {
-                                if (name.Equals(app?.GetValue("DisplayName") as string))
+                                using (var app = uninstall.OpenSubKey(sub))
                                 {
-                                    return app.GetValue("InstallLocation") as string;
+                                    if (app?.GetValue("DisplayName") is string name)
+                                    {
+                                        apps.Add(new KeyValuePair<string, string>(name, app.GetValue("InstallLocation") as string));
+                                    }
                                 }
                             }
                         }
                     }
-                }
-                catch (Exception e)
-                {
-                    Console.WriteLine("CheckAppPath " + e.Message);
+                    catch (Exception e)
+                    {
+                        Console.WriteLine("InstalledApps " + e.Message);
+                    }
                 }
             }
-            return null;
+            return apps;
         }
 
         public void AbortAllDownloadThread()

@@ -7,7 +7,6 @@ using System.Linq;
 using System.Threading;
 using AppStore.Apps;
 using AppStore.InterFace;
-using Microsoft.Win32;
 using TelneTor.Data;
 using TelneTor.Dialog;
 using TelneTor.Utils;
@@ -88,40 +87,9 @@ namespace TelneTor.MsgManager
             }).ToList();
         }
 
-        private static List<string> InstalledNames()
-        {
-            var names = new List<string>();
-            foreach (var hive in new[] { RegistryHive.LocalMachine, RegistryHive.CurrentUser })
-            {
-                foreach (var view in new[] { RegistryView.Registry64, RegistryView.Registry32 })
-                {
-                    try
-                    {
-                        using (var root = RegistryKey.OpenBaseKey(hive, view))
-                        using (var uninstall = root.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall"))
-                        {
-                            if (uninstall == null) continue;
-                            foreach (string sub in uninstall.GetSubKeyNames())
-                            {
-                                using (var app = uninstall.OpenSubKey(sub))
-                                {
-                                    if (app?.GetValue("DisplayName") is string name) names.Add(name);
-                                }
-                            }
-                        }
-                    }
-                    catch (Exception e)
-                    {
-                        Logcat.Log(e);
-                    }
-                }
-            }
-            return names;
-        }
-
         private List<CatalogApp> Installed()
         {
-            var names = InstalledNames();
+            var names = AppDownload.InstalledApps().Select(a => a.Key).ToList();
             return catalog.Where(a => names.Any(n => n.Contains(a.Keyword))).ToList();
         }
 
