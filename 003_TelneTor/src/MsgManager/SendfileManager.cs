@@ -384,8 +384,8 @@ namespace TelneTor.MsgManager
         {
             get
             {
-                // Computed once and cached; appNeedSendCountSet must be cleared from outside for
-                // the count to follow later changes in the app list.
+                // Computed once per task and cached; StartTheTask clears appNeedSendCountSet so
+                // the count follows the next task's app list.
                 if (appNeedSendCountSet)
                 {
                     return appNeedSendCount;
