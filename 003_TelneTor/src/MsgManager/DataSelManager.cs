@@ -38,8 +38,8 @@ namespace TelneTor.MsgManager
                 if (!scanned)
                 {
                     FileManager.Instance.CreateRootDir();
-                    UserManager.Instance.UserDataList.ToList();
-                    SysManager.Instance.TheSysShowList.ToList();
+                    var userManager = UserManager.Instance;
+                    var sysManager = SysManager.Instance;
                     AppManager.Instance.LoadShowList();
                     scanned = true;
                 }

@@ -30,14 +30,20 @@ namespace TelneTor.Pages.OldCom
             if (string.IsNullOrEmpty(TaskId))
             {
                 SendFileManager.CreateTask();
-                DataSelManager.CountTheTotalSize(null);
             }
-            else
-            {
-                DataSelManager.CountTheTotalSize(null);
-                foreach (DriverInfo driver in DataSelManager.RealTargetDrivers) driver.totalSize = 0;
-                SendFileManager.CheckLastTaskDisk();
-            }
+            CheckDisk();
+        }
+
+        /// <summary>
+        /// Counts what each drive takes (for a resumed task only what is left) and returns what
+        /// lacks room, or "".
+        /// </summary>
+        private string CheckDisk()
+        {
+            DataSelManager.CountTheTotalSize(null);
+            if (string.IsNullOrEmpty(TaskId)) return DataSelManager.TheDataSelInfo.ErrorStr;
+            foreach (DriverInfo driver in DataSelManager.RealTargetDrivers) driver.totalSize = 0;
+            return SendFileManager.CheckLastTaskDisk();
         }
 
         private void SelTree_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
@@ -93,17 +99,7 @@ namespace TelneTor.Pages.OldCom
 
         private void StartBtn_Click(object sender, RoutedEventArgs e)
         {
-            string error;
-            if (string.IsNullOrEmpty(TaskId))
-            {
-                DataSelManager.CountTheTotalSize(null);
-                error = DataSelManager.CheckDisk();
-            }
-            else
-            {
-                foreach (DriverInfo driver in DataSelManager.RealTargetDrivers) driver.totalSize = 0;
-                error = SendFileManager.CheckLastTaskDisk();
-            }
+            string error = CheckDisk();
             if (!string.IsNullOrEmpty(error))
             {
                 DialogUtils.ShowNotifyDialog(error);
