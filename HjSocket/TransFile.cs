@@ -38,6 +38,7 @@ namespace HjSocket
         private Socket current;
         private Thread pushThread;
         private volatile bool cancel;
+        private AskCloseType closeType;
         private volatile bool stopped;
         private long sendingAt;
         private long totalSize;
@@ -74,6 +75,7 @@ namespace HjSocket
 
         public void DoCancel(AskCloseType type)
         {
+            closeType = type;
             cancel = true;
             if (pushThread == null || !pushThread.IsAlive)
             {
@@ -206,7 +208,7 @@ namespace HjSocket
                 {
                     if (cancel)
                     {
-                        wire.Writer.Write(-1);
+                        wire.Writer.Write(closeType == AskCloseType.CANCEL ? Wire.Cancel : Wire.Break);
                         wire.Writer.Flush();
                         return false;
                     }
@@ -345,10 +347,10 @@ namespace HjSocket
             wire.Writer.Flush();
             if (target == null) return;
             bool ok = true;
+            int n;
             using (target)
             {
                 byte[] buffer = new byte[ChunkSize];
-                int n;
                 while ((n = wire.Reader.ReadInt32()) > 0)
                 {
                     ReadFully(wire.Reader, buffer, n);
@@ -359,8 +361,13 @@ namespace HjSocket
                     Interlocked.Add(ref completed, n);
                     Interlocked.Add(ref flow, n);
                 }
-                if (n < 0) return; // cancelled: the part file stays for the resume
                 ok = ok && target.Length == length;
+            }
+            if (n < 0)
+            {
+                // stopped part way: a break keeps the part file for the resume, a cancel removes it
+                if (n == Wire.Cancel) File.Delete(part);
+                return;
             }
             ok = ok && Place(part, dest, deal);
             wire.Writer.Write(ok);

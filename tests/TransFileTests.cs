@@ -120,18 +120,24 @@ namespace TelneTor.Tests
         }
 
         [Fact]
-        public void CancelMidFileThenResumeCompletesIt()
+        public void CancelRemovesThePartFileBreakKeepsItAndResumeCompletesIt()
         {
             string src = Src("large.bin", 40 * 1024 * 1024);
             var files = new List<SendFileData> { new SendFileData { SrcPath = src, DestPath = Dest("large.bin") } };
-            finished.Reset();
-            sender.pushMutilFileEx(files, FileDealType.Cover, 40 * 1024 * 1024, 0, 0, null);
             string part = Dest("large.bin") + ".hjpart";
-            SpinWait.SpinUntil(() => File.Exists(part) && new FileInfo(part).Length > 0, 10000);
-            sender.DoCancel(AskCloseType.BREAK);
-            Assert.True(finished.Wait(30000));
-            Assert.Equal(TransFinishType.CANCEL, finish);
-            Assert.False(File.Exists(Dest("large.bin")));
+            foreach (AskCloseType type in new[] { AskCloseType.CANCEL, AskCloseType.BREAK })
+            {
+                results.Clear();
+                finished.Reset();
+                sender.pushMutilFileEx(files, FileDealType.Cover, 40 * 1024 * 1024, 0, 0, null);
+                SpinWait.SpinUntil(() => File.Exists(part) && new FileInfo(part).Length > 0, 10000);
+                sender.DoCancel(type);
+                Assert.True(finished.Wait(30000));
+                Assert.Equal(TransFinishType.CANCEL, finish);
+                Assert.False(File.Exists(Dest("large.bin")));
+                bool partRemoved = SpinWait.SpinUntil(() => !File.Exists(part), 3000);
+                Assert.Equal(type == AskCloseType.CANCEL, partRemoved);
+            }
             string next = Assert.Single(results);
             Assert.StartsWith("0:NEXT:", next);
             long at = long.Parse(next.Split(':')[2]);
