@@ -217,8 +217,8 @@ namespace TelneTor.MsgManager
 
         /// <summary>
         /// Returns true only for a null list. The user is then notified and sent back to the role
-        /// page, and the caller must stop scanning. An empty or filled list only logs the SSIDs and
-        /// returns false.
+        /// page, and the caller must stop scanning. With a name given, the points of other names
+        /// are removed from the list; then the SSIDs are logged and false is returned.
         /// </summary>
         private bool DealSsidPoints(List<WlanLinker.LinkData> points, string name)
         {
@@ -235,6 +235,10 @@ namespace TelneTor.MsgManager
                     ((MainWindow)App.Current.MainWindow).PageTurn("RolerPage", "", "", null);
                 }));
                 return true;
+            }
+            if (!string.IsNullOrEmpty(name))
+            {
+                points.RemoveAll(p => p.name != name);
             }
             if (points.Count == 0)
             {
