@@ -681,9 +681,8 @@ namespace TelneTor.MsgManager
                 // value.
                 long curshowflow = GetCurFlow(curFlow);
                 // Percent is HasSendSize * 100 / TotalSize in long arithmetic, so 250 of 1000
-                // bytes gives 25; TotalSize of zero throws here, which is why StartTheTask copies
-                // a non-zero total from the selection before starting.
-                SendInfoUpDataFunc?.Invoke(TheTaskInfo.TheState,null,null,TheTaskInfo.CurSendName, (int)(TheTaskInfo.HasSendSize * 100 / TheTaskInfo.TotalSize), curshowflow,0);
+                // bytes gives 25; a task of 0 bytes counts as 100.
+                SendInfoUpDataFunc?.Invoke(TheTaskInfo.TheState,null,null,TheTaskInfo.CurSendName, TheTaskInfo.TotalSize == 0 ? 100 : (int)(TheTaskInfo.HasSendSize * 100 / TheTaskInfo.TotalSize), curshowflow,0);
                 if (curFlow == 0)
                 {
                     LastZoreCount += 1;
