@@ -8,6 +8,7 @@ using TelneTor.NetWork;
 using TelneTor.Pages.OldCom;
 using TelneTor.Utils;
 using ToolManager;
+using Microsoft.Win32;
 using Xunit;
 
 namespace TelneTor.Tests
@@ -124,6 +125,30 @@ namespace TelneTor.Tests
             result = Assert.Single(results);
             Assert.Equal(1, result.suc);
             Assert.EndsWith("Firefox", result.path);
+        }
+
+        [Fact]
+        public void AProgramCountsForACatalogueAppOnlyByTheNameItsInstallerWrites()
+        {
+            const string uninstall = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\";
+            var programs = new[] { "QQ音乐", "企业微信", "腾讯QQ 9.7" };
+            foreach (string name in programs)
+            {
+                using (var key = Registry.CurrentUser.CreateSubKey(uninstall + name)) key.SetValue("DisplayName", name);
+            }
+            try
+            {
+                List<OutAppInfo> list = null;
+                SpinWait.SpinUntil(() => AppManager.Instance.GetTheAppList(false) != null, 10000);
+                AppManager.Instance.GetTheAppList(true);
+                Assert.True(SpinWait.SpinUntil(() => (list = AppManager.Instance.GetTheAppList(false)) != null, 10000));
+                Assert.Equal(new[] { "QQ", "QQ聊天记录" }, list.Select(a => a.AppName));
+            }
+            finally
+            {
+                foreach (string name in programs) Registry.CurrentUser.DeleteSubKeyTree(uninstall + name);
+                AppManager.Instance.GetTheAppList(true);
+            }
         }
 
         [Fact]

@@ -90,7 +90,7 @@ namespace TelneTor.MsgManager
         private List<CatalogApp> Installed()
         {
             var names = AppDownload.InstalledApps().Select(a => a.Key).ToList();
-            return catalog.Where(a => names.Any(n => n.Contains(a.Keyword))).ToList();
+            return catalog.Where(a => names.Any(n => n.StartsWith(a.Keyword))).ToList();
         }
 
         /// <summary>
