@@ -444,7 +444,6 @@ namespace TelneTor
         {
             if(MainPage.Content is DataOutPage)
             {
-                (MainPage.Content as DataOutPage).MigTipPop.IsOpen = false;
                 if ((MainPage.Content as DataOutPage).DataSelPart.Content is DataOutFilePage)
                 {
                     ((MainPage.Content as DataOutPage).DataSelPart.Content as DataOutFilePage).HideAllPop();

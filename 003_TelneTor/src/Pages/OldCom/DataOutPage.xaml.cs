@@ -94,7 +94,7 @@ namespace TelneTor.Pages.OldCom
 
         private void TipBtn_Click(object sender, RoutedEventArgs e)
         {
-            MigTipPop.IsOpen = true;
+            DialogUtils.ShowMigTip();
         }
 
         private void StartBtn_Click(object sender, RoutedEventArgs e)
