@@ -1,8 +1,7 @@
 // Stand-in for the app-store server, which can't be had here. It answers the calls of
 // AppStore.NetWork (search by name, download address, the package file with Content-Length,
-// upgrade check, settings, feedback) from a folder: apps.txt holds one app a line as
-// "name|id|file", the files sit in packages/, config.txt holds "key=value" lines, and feedback is
-// appended to feedback.txt. It binds to 127.0.0.1 only.
+// upgrade check, feedback) from a folder: apps.txt holds one app a line as "name|id|file", the
+// files sit in packages/, and feedback is appended to feedback.txt. It binds to 127.0.0.1 only.
 //   AppStoreServer.exe <port> <folder> [latest version]
 using System;
 using System.Collections.Generic;
@@ -24,8 +23,6 @@ namespace AppStoreServer
         [DataContract] class DownloadRes { [DataMember] public long appId; [DataMember] public string downloadUrl; [DataMember] public string providerAppId; [DataMember] public string fileName; }
         [DataContract] class UpgradeReq { [DataMember] public string versionName; [DataMember] public string softName; [DataMember] public string softChannel; }
         [DataContract] class UpgradeRes { [DataMember] public string downloadUrl; [DataMember] public string sizeStr; [DataMember] public long size; [DataMember] public string versionName; [DataMember] public string changeLog; [DataMember] public int isEnforced; }
-        [DataContract] class ConfigReq { [DataMember] public string configNo; }
-        [DataContract] class ConfigRes { [DataMember] public string configNo; [DataMember] public string configValue; }
 
         private readonly HttpListener listener = new HttpListener();
         private readonly string folder;
@@ -118,14 +115,7 @@ namespace AppStoreServer
                             changeLog = "",
                         });
                         break;
-                    case "/config/get":
-                        string no = Read<ConfigReq>(body).configNo;
-                        string configFile = Path.Combine(folder, "config.txt");
-                        string value = File.Exists(configFile) ? File.ReadAllLines(configFile).Where(l => l.StartsWith(no + "=")).Select(l => l.Substring(no.Length + 1)).FirstOrDefault() : null;
-                        answer = Write(new ConfigRes { configNo = no, configValue = value ?? "" });
-                        break;
                     case "/asstFeedback/encRAInsert":
-                    case "/asstPrivacy/add":
                         lock (this) File.AppendAllText(Path.Combine(folder, "feedback.txt"), path + " " + body + Environment.NewLine);
                         answer = "ok";
                         break;
