@@ -13,14 +13,9 @@ using Rssdp.Infrastructure;
 
 namespace Rssdp
 {
-    public interface ISocketFactory
+    public class SocketFactory
     {
         /// <summary>The local IPv4 address to send and listen on; null means any.</summary>
-        IPAddress LocalIp { get; }
-    }
-
-    public class SocketFactory : ISocketFactory
-    {
         public IPAddress LocalIp { get; }
 
         public SocketFactory(string localIp)
@@ -54,14 +49,13 @@ namespace Rssdp
     public class DiscoveredSsdpDevice
     {
         public string Usn { get; set; }
-        public string NotificationType { get; set; }
         public Uri DescriptionLocation { get; set; }
     }
 
     /// <summary>
     /// Answers M-SEARCH requests for the devices added to it.
     /// </summary>
-    public class SsdpDevicePublisher : IDisposable
+    public class SsdpDevicePublisher
     {
         private readonly ISsdpCommunicationsServer server;
         private readonly List<SsdpRootDevice> devices = new List<SsdpRootDevice>();
@@ -105,11 +99,6 @@ namespace Rssdp
                 server.SendUnicast(reply, from);
             }
         }
-
-        public void Dispose()
-        {
-            server.Dispose();
-        }
     }
 
     /// <summary>
@@ -118,10 +107,6 @@ namespace Rssdp
     public class SsdpDeviceLocator : IDisposable
     {
         private readonly ISsdpCommunicationsServer server;
-
-        public SsdpDeviceLocator() : this(new SsdpCommunicationsServer(new SocketFactory(null)))
-        {
-        }
 
         public SsdpDeviceLocator(ISsdpCommunicationsServer communicationsServer)
         {
@@ -138,11 +123,10 @@ namespace Rssdp
                     var headers = SsdpCommunicationsServer.ParseHeaders(message, out string firstLine);
                     if (!firstLine.StartsWith("HTTP/", StringComparison.OrdinalIgnoreCase)) return;
                     if (!headers.TryGetValue("USN", out string usn) || !headers.TryGetValue("LOCATION", out string location)) return;
-                    headers.TryGetValue("ST", out string st);
                     if (!Uri.TryCreate(location, UriKind.Absolute, out Uri uri)) return;
                     lock (found)
                     {
-                        found[usn] = new DiscoveredSsdpDevice { Usn = usn, NotificationType = st, DescriptionLocation = uri };
+                        found[usn] = new DiscoveredSsdpDevice { Usn = usn, DescriptionLocation = uri };
                     }
                 };
                 server.ResponseReceived += handler;
@@ -206,7 +190,7 @@ namespace Rssdp.Infrastructure
         private Socket broadcastSocket;
         private Socket unicastSocket;
 
-        public SsdpCommunicationsServer(ISocketFactory socketFactory)
+        public SsdpCommunicationsServer(SocketFactory socketFactory)
         {
             localIp = socketFactory.LocalIp;
         }

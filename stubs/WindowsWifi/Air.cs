@@ -89,16 +89,11 @@ namespace WindowsWifiStandIn
 
         /// <summary>Raised with true on connect and false on disconnect.</summary>
         public static event Action<bool> ConnectionChanged;
-        public static event Action ConnectFailed;
 
         public static bool Connect(string ssid, string key, string profile)
         {
             AirNetwork network = Air.Find(ssid);
-            if (network == null || network.Passphrase != (key ?? ""))
-            {
-                ConnectFailed?.Invoke();
-                return false;
-            }
+            if (network == null || network.Passphrase != (key ?? "")) return false;
             Disconnect();
             ConnectedSsid = ssid;
             ConnectedProfile = profile;

@@ -25,7 +25,6 @@ namespace Windows.Foundation
 
     public interface IAsyncOperation<TResult>
     {
-        AsyncStatus Status { get; }
         TResult GetResults();
         TaskAwaiter<TResult> GetAwaiter();
     }
@@ -39,11 +38,6 @@ namespace Windows.Foundation
             task = Task.Run(work);
         }
 
-        public AsyncStatus Status
-        {
-            get { return task.IsFaulted ? AsyncStatus.Error : task.IsCompleted ? AsyncStatus.Completed : AsyncStatus.Started; }
-        }
-
         public T GetResults() => task.Result;
         public TaskAwaiter<T> GetAwaiter() => task.GetAwaiter();
         TaskAwaiter IAsyncAction.GetAwaiter() => ((Task)task).GetAwaiter();
@@ -54,8 +48,6 @@ namespace Windows.Networking
 {
     public class HostName
     {
-        public string DisplayName { get; set; }
-        public override string ToString() => DisplayName;
     }
 
     public class EndpointPair
@@ -72,7 +64,6 @@ namespace Windows.Networking.Connectivity
 {
     public class ConnectionProfile
     {
-        public string ProfileName { get; set; } = "Ethernet";
     }
 
     public static class NetworkInformation
@@ -227,7 +218,6 @@ namespace Windows.Devices.Enumeration
 
     public class DeviceInformationUpdate
     {
-        public string Id { get; set; }
     }
 
     public class DeviceInformationCollection : List<DeviceInformation>

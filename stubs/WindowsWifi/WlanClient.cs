@@ -20,7 +20,7 @@ namespace WlanManager
         public enum WlanProfileFlags { AllUser = 0, GroupPolicy = 1, User = 2 }
         [Flags]
         public enum WlanGetAvailableNetworkFlags { IncludeAllAdhocProfiles = 1, IncludeAllManualHiddenProfiles = 2 }
-        public enum WlanNotificationCodeAcm { ConnectionComplete = 10, ConnectionAttemptFail = 11, Disconnected = 21 }
+        public enum WlanNotificationCodeAcm { ConnectionComplete = 10, Disconnected = 21 }
 
         public struct WlanConnectionParameters
         {
@@ -43,20 +43,16 @@ namespace WlanManager
 
         public struct WlanAvailableNetwork
         {
-            public string profileName;
             public string dot11Ssid;
         }
 
         public struct WlanNotificationData
         {
             public WlanNotificationCodeAcm notificationCode;
-            public Guid interfaceGuid;
         }
 
         public struct WlanConnectionNotificationData
         {
-            public string profileName;
-            public string ssid;
         }
 
         public static int WlanConnect(IntPtr clientHandle, Guid interfaceGuid, ref WlanConnectionParameters connectionParameters, IntPtr pReserved)
@@ -99,14 +95,10 @@ namespace WlanManager
 
             internal WlanInterface()
             {
-                Station.ConnectionChanged += up => Notify(up ? Wlan.WlanNotificationCodeAcm.ConnectionComplete : Wlan.WlanNotificationCodeAcm.Disconnected);
-                Station.ConnectFailed += () => Notify(Wlan.WlanNotificationCodeAcm.ConnectionAttemptFail);
-            }
-
-            private void Notify(Wlan.WlanNotificationCodeAcm code)
-            {
-                WlanConnectionNotification?.Invoke(new Wlan.WlanNotificationData { notificationCode = code, interfaceGuid = info.interfaceGuid },
-                    new Wlan.WlanConnectionNotificationData { profileName = Station.ConnectedProfile, ssid = Station.ConnectedSsid });
+                Station.ConnectionChanged += up => WlanConnectionNotification?.Invoke(new Wlan.WlanNotificationData
+                {
+                    notificationCode = up ? Wlan.WlanNotificationCodeAcm.ConnectionComplete : Wlan.WlanNotificationCodeAcm.Disconnected,
+                }, new Wlan.WlanConnectionNotificationData());
             }
 
             public Wlan.WlanInterfaceState InterfaceState
@@ -129,11 +121,7 @@ namespace WlanManager
 
             public Wlan.WlanAvailableNetwork[] GetAvailableNetworkList(Wlan.WlanGetAvailableNetworkFlags flags)
             {
-                return Air.Scan().Select(n => new Wlan.WlanAvailableNetwork
-                {
-                    dot11Ssid = n.Ssid,
-                    profileName = profiles.FirstOrDefault(p => p.Value.Key == n.Ssid).Key ?? "",
-                }).ToArray();
+                return Air.Scan().Select(n => new Wlan.WlanAvailableNetwork { dot11Ssid = n.Ssid }).ToArray();
             }
 
             /// <summary>Keeps the profile named in the XML, with its SSID and keyMaterial.</summary>
@@ -163,12 +151,7 @@ namespace WlanManager
 
             internal bool ConnectByProfile(string profile)
             {
-                if (profile == null || !profiles.TryGetValue(profile, out var p))
-                {
-                    Notify(Wlan.WlanNotificationCodeAcm.ConnectionAttemptFail);
-                    return false;
-                }
-                return Station.Connect(p.Key, p.Value, profile);
+                return profile != null && profiles.TryGetValue(profile, out var p) && Station.Connect(p.Key, p.Value, profile);
             }
         }
     }
