@@ -3,7 +3,6 @@ namespace AppStore.Apps
     /// <summary>One app of the install queue.</summary>
     public class AppInfo
     {
-        public long appId;
         public string appName;
         public int State;
         public int errorCode;

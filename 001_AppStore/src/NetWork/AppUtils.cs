@@ -23,7 +23,6 @@ namespace AppStore.NetWork
                 var download = NetWorks.CreateTheNetTask<AppDownloadRes>("/app/download", NetWorks.ToJson(new AppDownloadReq { appId = hit.appId }));
                 list.Add(new AppInfo
                 {
-                    appId = hit.appId,
                     appName = hit.appName,
                     size = hit.size,
                     downloadUrl = download?.downloadUrl,
