@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using AppStore.Utils;
 using TelneTor.Data;
 using TelneTor.MsgManager;
 using TelneTor.NetWork;
@@ -119,12 +120,14 @@ namespace TelneTor.Tests
             File.AppendAllText(Path.Combine(store.Folder, "apps.txt"), "火狐浏览器|103|Firefox.exe\n");
             results.Clear();
             done.Reset();
+            File.Delete(Path.Combine(Files.AppDir, "installed.txt"));
             AppManager.Instance.StartInstallApp("火狐浏览器", (n, p, d, pe, s, t, state, e) => { }, info => { lock (results) results.Add(info); done.Set(); });
             Assert.True(done.Wait(30000));
             Thread.Sleep(1500);
             result = Assert.Single(results);
             Assert.Equal(1, result.suc);
             Assert.EndsWith("Firefox", result.path);
+            Assert.StartsWith("Firefox.exe /S", File.ReadAllText(Path.Combine(Files.AppDir, "installed.txt")));
         }
 
         [Fact]

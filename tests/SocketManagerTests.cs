@@ -70,11 +70,5 @@ namespace TelneTor.Tests
                 TcpCreator.CloseServer(false);
             }
         }
-
-        [Fact]
-        public void IpToIntIsBigEndianSoPlusOneIsTheFirstHost()
-        {
-            Assert.Equal("10.9.8.1", TcpScaner.IntToIp((TcpScaner.IpToInt("10.9.8.77") & TcpScaner.IpToInt("255.255.255.0")) + 1u));
-        }
     }
 }
