@@ -3,13 +3,13 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using AppStore.Utils;
+using Microsoft.Win32;
 using TelneTor.Data;
 using TelneTor.MsgManager;
 using TelneTor.NetWork;
 using TelneTor.Pages.OldCom;
 using TelneTor.Utils;
 using ToolManager;
-using Microsoft.Win32;
 using Xunit;
 
 namespace TelneTor.Tests
