@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Threading;
+using AppStore.Apps;
 using AppStore.NetWork;
 using Xunit;
 
@@ -12,6 +15,32 @@ namespace TelneTor.Tests
             var update = AppUtils.CheckUpgrade("1.0.0.0", "your-app-id", "common");
             Assert.Equal("2.0.0.0", update.versionName);
             Assert.Null(AppUtils.CheckUpgrade("2.0.0.0", "your-app-id", "common"));
+        }
+
+        [Fact]
+        public void ANetworkErrorBeforeAnyListOrAfterTheRunIsReportedWithNoName()
+        {
+            PlugManager.DelInstance();
+            var plug = PlugManager.GetInstance();
+            var errors = new List<string>();
+            var end = new ManualResetEventSlim();
+            plug.SetCallBack((name, process, downPro, peace, size, total, state, errorCode) =>
+            {
+                if (errorCode == 1) errors.Add(name);
+                if (name == "" && process == 100) end.Set();
+            });
+            try
+            {
+                plug.SetNetError(true, true);
+                plug.StartAppDownload(new string[0], new[] { "QQ" });
+                Assert.True(end.Wait(10000));
+                plug.SetNetError(true, true);
+                Assert.Equal(new[] { "", "" }, errors);
+            }
+            finally
+            {
+                PlugManager.DelInstance();
+            }
         }
     }
 }

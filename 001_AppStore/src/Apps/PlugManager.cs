@@ -85,13 +85,13 @@ namespace AppStore.Apps
                 if (NetError&& broad)
                 {
                     Console.WriteLine("SetNetError CurDealAppIndex=>"+CurDealAppIndex);
-                    // With no item in progress yet the error is attributed to the first item,
-                    // which throws if the list is empty.
+                    // With no item in progress yet the error is attributed to the first item, or
+                    // to no name while the list is still empty.
                     if (CurDealAppIndex == -1)
                     {
                         SendData(new AppInfoForPipe()
                         {
-                            appName = TheAppList[0].appName,
+                            appName = TheAppList.Count > 0 ? TheAppList[0].appName : "",
                             State = 6,
                             errorCode = 1,
                             appDownPro = 0,
@@ -102,6 +102,7 @@ namespace AppStore.Apps
                     {
                         // Marks the current and every later item as failed; code 2 is kept so an
                         // item that was not found stays distinguishable from a network failure.
+                        // After a finished run no item is left, and the error carries no name.
                         for (int i = CurDealAppIndex; i < TheAppList.Count; i++)
                         {
                             Console.WriteLine("SetNetError i=>" + i);
@@ -111,7 +112,7 @@ namespace AppStore.Apps
                         }
                         SendData(new AppInfoForPipe()
                         {
-                            appName = TheAppList[CurDealAppIndex].appName,
+                            appName = CurDealAppIndex < TheAppList.Count ? TheAppList[CurDealAppIndex].appName : "",
                             State = 6,
                             errorCode = 1,
                             appDownPro = 0,
@@ -348,7 +349,7 @@ namespace AppStore.Apps
                    }
                    SendData(new AppInfoForPipe()
                    {
-                       appName = TheAppList[0].appName,
+                       appName = TheAppList.Count > 0 ? TheAppList[0].appName : "",
                        upPercent = 100,
                        State = 6,
                        errorCode = 1,
