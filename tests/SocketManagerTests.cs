@@ -14,6 +14,7 @@ namespace TelneTor.Tests
         public void PairsByUdpEchoAndAnswersWithTheHandlersReply()
         {
             string code = "123456";
+            TcpCreator.CreateServer("000000", null);
             TcpCreator.CreateServer(code, null);
             TcpCreator.StartMsgServer(msg => "echo:" + msg);
             try
@@ -32,6 +33,7 @@ namespace TelneTor.Tests
                 TcpLinker.Close();
                 TcpCreator.CloseServer(false);
             }
+            Assert.Throws<System.Net.Sockets.SocketException>(() => new System.Net.Sockets.TcpClient("127.0.0.1", 8888));
         }
 
         [Fact]

@@ -93,6 +93,7 @@ namespace SocketManager
         private bool CreateClientSocket(string server,int tryCount=0)
         {
             bool ret = false;
+            Socket s = null;
             try
             {
                 string ipAddr = server;
@@ -100,7 +101,7 @@ namespace SocketManager
                 IPAddress ipAdd = IPAddress.Parse(ipAddr);
                 IPEndPoint ipEndpoint = new IPEndPoint(ipAdd, port);
                 // (2)使用Socket
-                Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 s.Connect(ipEndpoint);
                 Logcat.Log("try to connect " + ipAdd.ToString() + " - " + m_matchCode);
                 //发送端发送数据
@@ -126,10 +127,12 @@ namespace SocketManager
                 }
                 else if (buffer[0] == (byte)HandCode.MatchUserFull)
                 {
+                    s.Close();
                     ret = false;
                 }
                 else
                 {
+                    s.Close();
                     if (tryCount == 0)
                     {
                         ret = CreateClientSocket(server, 1);
@@ -143,6 +146,7 @@ namespace SocketManager
             catch (Exception e)
             {
                 Logcat.Log("connect error: " + e.ToString());
+                s?.Close();
             }
             return ret;
         }
@@ -292,29 +296,30 @@ namespace SocketManager
             m_clientSocket.Receive(bytes, bytes.Length, 0);
             long fileSize = Byte2Long(bytes);
 
-            FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite);
-            Logcat.Log(string.Format("read file {0}", fileSize));
-
-            // 文件长度
-            long fileLength = 0;
-            long remain = fileSize - fileLength;
-            do
+            using (FileStream fs = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
             {
-                int readLength = 0;
-                byte[] temp_buffer = new byte[2097152];
+                Logcat.Log(string.Format("read file {0}", fileSize));
 
-                readLength = m_clientSocket.Receive(temp_buffer, remain > 2097152 ? 2097152 : (int)remain, 0);
-                if (readLength == 0)
+                // 文件长度
+                long fileLength = 0;
+                long remain = fileSize - fileLength;
+                do
                 {
-                    break;
-                }
-                fs.Write(temp_buffer, 0, readLength);
-                fileLength += readLength;
-                remain = fileSize - fileLength;
-            }
+                    int readLength = 0;
+                    byte[] temp_buffer = new byte[2097152];
 
-            while (remain != 0);
-            fs.Close();
+                    readLength = m_clientSocket.Receive(temp_buffer, remain > 2097152 ? 2097152 : (int)remain, 0);
+                    if (readLength == 0)
+                    {
+                        break;
+                    }
+                    fs.Write(temp_buffer, 0, readLength);
+                    fileLength += readLength;
+                    remain = fileSize - fileLength;
+                }
+
+                while (remain != 0);
+            }
         }
 
         // 判断和对方的通道是否正常

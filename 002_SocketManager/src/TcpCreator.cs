@@ -108,6 +108,7 @@ namespace SocketManager
                 _Publisher.RemoveDevice(ssdpDevice);
             }
             matchCode = code;
+            tcpServer?.Close(false);
             tcpServer = new TcpServer("0.0.0.0", 8888, matchCode);
             tcpServer.SetConnectServerReadyCallback(callback);
             tcpServer.m_doUpdateConnectedStatus = doConnectionUpdateStatus;

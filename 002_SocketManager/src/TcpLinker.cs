@@ -56,7 +56,7 @@ namespace SocketManager
 
         public static bool CheckConnected()
         {
-            return tcpClient.IsConnected();
+            return tcpClient != null && tcpClient.IsConnected();
         }
 
         public static void Close()
