@@ -398,6 +398,7 @@ namespace TelneTor
                 case "AbortPage":
                     Pages.Common.AbortPage AbortPage = new Pages.Common.AbortPage();
                     SubPage.Navigate(AbortPage);
+                    PageMainData.PageType = 1;
                     break;
                 case "EndOutPage":
                     EndOutPage EndOutPage = new EndOutPage();
@@ -534,7 +535,7 @@ namespace TelneTor
                 {
                     OneTraceToolsEx.SendEventExpose((MainPage.Content is MigOutPage) ? "1327.1.0.1.33200" : "1327.1.0.1.33212");
                     bool bReturn = DialogUtils.ShowTipDialog("已有部分文件迁移成功，退出后需要重新配对连接，是否退出？", "确认", "提示", "取消");
-                    OneTraceToolsEx.SendEventClick((MainPage.Content is MigOutPage) ? "1327.1.0.1..33201" : "1327.1.0.1.33213", bReturn ? "确认" : "取消");
+                    OneTraceToolsEx.SendEventClick((MainPage.Content is MigOutPage) ? "1327.1.0.1.33201" : "1327.1.0.1.33213", bReturn ? "确认" : "取消");
                     if (bReturn == false)
                     { 
                         e.Cancel = true;

@@ -198,10 +198,11 @@ namespace TelneTor.Control
         {
             SelectBox mAVI = (SelectBox)sender;
             int Ss = (int)arg.NewValue;
-            // The new value indexes SelectBoxItems directly, so it must be within 0 to Count-1 of
-            // the current ItemsSource; any other value throws when the label is read.
+            // The label follows only an index within the current items; one set before the items
+            // are filled leaves it as it is.
             mAVI.ListBox.SelectedIndex = Ss;
-            mAVI.SelectLabel.Text = mAVI.SelectBoxItems[Ss].ShowLabel;
+            if (Ss >= 0 && Ss < mAVI.SelectBoxItems.Count)
+                mAVI.SelectLabel.Text = mAVI.SelectBoxItems[Ss].ShowLabel;
         }
 
         /// <summary>

@@ -60,14 +60,15 @@ namespace TelneTor.Dialog
             // border.
             feedbackData.QsInputState = QsInput.Text.Length == 0 ? 0 : 1;
             int lineNumber = QsInput.GetLineIndexFromCharacterIndex(QsInput.CaretIndex);
-            // Input is limited to 10 lines; on reaching the eleventh, two characters are removed,
-            // which matches a trailing CRLF newline.
+            // Input is limited to 10 lines; on reaching the eleventh, the two characters before the
+            // caret, the CRLF newline just typed, are removed.
             if (lineNumber >= 10)
             {
                 // Setting Text here raises TextChanged again, which re-runs this check on the
                 // shortened text.
-                QsInput.Text = QsInput.Text.Substring(0, QsInput.Text.Length - 2);
-                QsInput.CaretIndex = QsInput.Text.Length;
+                int caret = QsInput.CaretIndex;
+                QsInput.Text = QsInput.Text.Remove(caret - 2, 2);
+                QsInput.CaretIndex = caret - 2;
                 QsInput.ScrollToEnd();
             } else {
                 QsInput.ScrollToLine(lineNumber);
@@ -94,12 +95,12 @@ namespace TelneTor.Dialog
         {
             feedbackData.MobileInputState = MobileInput.Text.Length == 0 ? 0 : 1;
             int lineNumber = MobileInput.GetLineIndexFromCharacterIndex(MobileInput.CaretIndex);
-            // The mobile field is single-line, so a newline typed at the end is removed the same
-            // way.
+            // The mobile field is single-line, so a newline typed is removed the same way.
             if (lineNumber >= 1)
             {
-                MobileInput.Text = MobileInput.Text.Substring(0, MobileInput.Text.Length - 2);
-                MobileInput.CaretIndex = MobileInput.Text.Length;
+                int caret = MobileInput.CaretIndex;
+                MobileInput.Text = MobileInput.Text.Remove(caret - 2, 2);
+                MobileInput.CaretIndex = caret - 2;
                 MobileInput.ScrollToEnd();
             }
         }

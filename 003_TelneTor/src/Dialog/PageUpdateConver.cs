@@ -94,6 +94,8 @@ namespace TelneTor.Dialog
                 {
                     return "安装中";
                 }
+                // Any other state, or a value not yet bound, gives an empty label.
+                return "";
             }
             else if ("CancelLabel".Equals(parameter))
             {
@@ -109,8 +111,8 @@ namespace TelneTor.Dialog
                 return "";
             }
 
-            // Any other parameter, or a ProLabel state outside 0 to 3, reaches this cast; it
-            // throws if values[0] or values[1] is not a string or null.
+            // Any other parameter reaches this cast; it throws if values[0] or values[1] is not a
+            // string or null.
             return !string.IsNullOrEmpty((string)values[0]) && string.IsNullOrEmpty((string)values[1]);
         }
 

@@ -154,6 +154,7 @@ namespace TelneTor.MsgManager
                 return status.Status != IPStatus.Success;
             }
             catch { }
+            finally { ping.Dispose(); }
             return true;
         }
 

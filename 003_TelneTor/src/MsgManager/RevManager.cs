@@ -101,8 +101,7 @@ namespace TelneTor.MsgManager
             }
 
 
-            // A message that fails to parse and is neither empty nor six characters long falls
-            // through. It then throws when postMsg.code is read below.
+            // A message that fails to parse, or lacks its code or data, gets an error ack.
             var postMsg = (PostMsgData<SimpleMsgReq>)Strings.JsonToObject(msg, new PostMsgData<SimpleMsgReq>());
             if (postMsg == null || postMsg.code == null || postMsg.data == null)
             {
@@ -119,6 +118,7 @@ namespace TelneTor.MsgManager
                     return "0";
                 }
 
+                return MakeAckMsg("Error", "-1", 3);
             }
 
             // While a version mismatch is pending, every message is refused until the UI callback
@@ -181,11 +181,11 @@ namespace TelneTor.MsgManager
                     }));
 
 
-                // Reads LastMigId on this thread while the UI callback above may not have set it
-                // yet, so the reply may carry the previous task id.
+                // The reply carries the negotiated id itself; the UI callback above may not have
+                // stored it in LastMigId yet.
                 var data = new MsgVersion()
                 {
-                    taskId = Properties.Settings.Default.LastMigId,
+                    taskId = msgVersion.taskId ?? "",
                     version = NetWork.MagicNet.VERSION
                 };
 
@@ -315,7 +315,9 @@ namespace TelneTor.MsgManager
                 }
                 else
                 {
-
+                    // Marked here, not only in the queued callback, so a repeated startTask that
+                    // arrives before it runs is held instead of queueing another dialog.
+                    HasShowTipDialog = 1;
                     System.Windows.Application.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal,
                                new Action(() =>
                                {

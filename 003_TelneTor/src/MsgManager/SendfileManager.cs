@@ -349,14 +349,16 @@ namespace TelneTor.MsgManager
                         TheTaskInfo.CurSendName = GetTheSendFileName(0);
                         Logcat.Log("pushMutilFileEx==="+data.name);
                         // The resume data collected so far is passed as an array copy, and the
-                        // list is then emptied so it only gathers NEXT results for this new push.
-                        transFile.pushMutilFileEx(TheTaskInfo.TheSendFileDataList, DefaultDealType,
-                        TheTaskInfo.TotalSize, TheTaskInfo.HasSendSize,0, TheTaskInfo.FileResInfoList!=null? TheTaskInfo.FileResInfoList.ToArray():null);
+                        // list is emptied before the push starts so it only gathers NEXT results
+                        // for this new push.
+                        FileResourceInfo[] resume = TheTaskInfo.FileResInfoList!=null? TheTaskInfo.FileResInfoList.ToArray():null;
                         if (TheTaskInfo.FileResInfoList == null)
                         {
                             TheTaskInfo.FileResInfoList = new List<FileResourceInfo>();
                         }
                         TheTaskInfo.FileResInfoList.Clear();
+                        transFile.pushMutilFileEx(TheTaskInfo.TheSendFileDataList, DefaultDealType,
+                        TheTaskInfo.TotalSize, TheTaskInfo.HasSendSize,0, resume);
                     }
                 }
                 else
@@ -393,9 +395,9 @@ namespace TelneTor.MsgManager
                 int count = 0;
                 foreach(AppShowInfo info in TheTaskInfo.TheAppShowList)
                 {
-                    // Apps whose name contains the chat marker are not counted, matching
-                    // CreateAndSendApp which skips chat-history entries.
-                    if (!info.AppName.Contains("聊天") && info.IsChecked)
+                    // Apps whose name contains the chat-history marker are not counted, matching
+                    // CreateAndSendApp which skips them.
+                    if (!info.AppName.Contains("聊天记录") && info.IsChecked)
                     {
                         count++;
                     }
@@ -500,13 +502,14 @@ namespace TelneTor.MsgManager
                 }
             }
             TheTaskInfo.TheState = TheTaskState.TranceSys;
-            transFile.pushMutilFileEx(TheTaskInfo.TheSendFileDataList, DefaultDealType,
-                TheTaskInfo.TotalSize, TheTaskInfo.HasSendSize,0, TheTaskInfo.FileResInfoList != null ? TheTaskInfo.FileResInfoList.ToArray() : null);
+            FileResourceInfo[] resume = TheTaskInfo.FileResInfoList != null ? TheTaskInfo.FileResInfoList.ToArray() : null;
             if (TheTaskInfo.FileResInfoList == null)
             {
                 TheTaskInfo.FileResInfoList = new List<FileResourceInfo>();
             }
             TheTaskInfo.FileResInfoList.Clear();
+            transFile.pushMutilFileEx(TheTaskInfo.TheSendFileDataList, DefaultDealType,
+                TheTaskInfo.TotalSize, TheTaskInfo.HasSendSize,0, resume);
         }
         public static bool Ping()
         {
@@ -535,6 +538,10 @@ namespace TelneTor.MsgManager
             catch
             {
 
+            }
+            finally
+            {
+                pingSender.Dispose();
             }
             return true;
         }
@@ -651,7 +658,7 @@ namespace TelneTor.MsgManager
                                     Type = SendFileType.File,
                                     FailCode = SendFileFailCode.Fail,
                                     FileName = GetTheSendFileName(index),
-                                    FilePath = TheTaskInfo.TheSendFileDataList[index].SrcPath
+                                    FilePath = fileData.SrcPath
                                 });
                             }
                             // CurSenIndex points at the next file to send but is clamped to the
@@ -956,13 +963,14 @@ namespace TelneTor.MsgManager
                 return;
             }
             TheTaskInfo.CurSendName = GetTheSendFileName(TheTaskInfo.CurSenIndex);
-            transFile.pushMutilFileEx(TheTaskInfo.TheSendFileDataList, (FileDealType)
-                Properties.Settings.Default.FileCyPath, TheTaskInfo.TotalSize, TheTaskInfo.HasSendSize,0, TheTaskInfo.FileResInfoList != null ? TheTaskInfo.FileResInfoList.ToArray() : null);
+            FileResourceInfo[] resume = TheTaskInfo.FileResInfoList != null ? TheTaskInfo.FileResInfoList.ToArray() : null;
             if (TheTaskInfo.FileResInfoList == null)
             {
                 TheTaskInfo.FileResInfoList = new List<FileResourceInfo>();
             }
             TheTaskInfo.FileResInfoList.Clear();
+            transFile.pushMutilFileEx(TheTaskInfo.TheSendFileDataList, (FileDealType)
+                Properties.Settings.Default.FileCyPath, TheTaskInfo.TotalSize, TheTaskInfo.HasSendSize,0, resume);
             TheTaskInfo.TheState = TheTaskState.TranceFile;
         }
         public static void CreateSendFileDataListPartApp(MsgAppInfo data)

@@ -14,9 +14,8 @@ namespace TelneTor.Utils
         public ShutdownDetector(DoSomeThingBeforeShut func)
         {
             DoFunc=func;
-            // Only events with this one EventType value are delivered; other power-management
-            // events are filtered out by WMI.
-            string query = "SELECT * FROM Win32_PowerManagementEvent WHERE EventType=1073741854";
+            // WMI raises this event when the computer begins to shut down.
+            string query = "SELECT * FROM Win32_ComputerShutdownEvent";
             watcher = new ManagementEventWatcher(query);
             watcher.EventArrived += new EventArrivedEventHandler(OnShutdownEvent);
             // The watcher starts in the constructor, so the callback can fire as soon as

@@ -61,16 +61,16 @@ namespace TelneTor.Pages.OldCom
         }
         
         /// <summary>
-        /// Sets the parent state to 2 (partial) if any child file or folder is unselected (0),
-        /// otherwise 1; files are checked before folders and the first match returns. A Tag that is
-        /// not DirData does nothing.
+        /// Sets the shown directory's state to 2 (partial) if any of its files or folders, the
+        /// clicked item's siblings, is unselected (0), otherwise 1; files are checked before
+        /// folders and the first match returns. A Tag that is not DirData does nothing.
         /// </summary>
         private void CheckBox_Checked(object sender, RoutedEventArgs e)
         {
             DirData thedir = (((CheckBox)sender).Tag) as DirData;
             if (thedir != null)
             {
-                foreach(DirData d in thedir.ChildrenFile)
+                foreach(DirData d in UData.DirInfo.ChildrenFile)
                 {
                     if (d.DirState == 0)
                     {
@@ -79,7 +79,7 @@ namespace TelneTor.Pages.OldCom
                     }
                 }
 
-                foreach(DirData d in thedir.ChildrenDir)
+                foreach(DirData d in UData.DirInfo.ChildrenDir)
                 {
                     if (d.DirState == 0)
                     {
@@ -93,15 +93,15 @@ namespace TelneTor.Pages.OldCom
         }
         
         /// <summary>
-        /// Mirror of CheckBox_Checked: any selected child (1) gives partial (2), otherwise the
-        /// parent becomes 0.
+        /// Mirror of CheckBox_Checked: any selected item (1) of the shown directory gives partial
+        /// (2), otherwise the directory becomes 0.
         /// </summary>
         private void CheckBox_Unchecked(object sender, RoutedEventArgs e)
         {
             DirData thedir = (((CheckBox)sender).Tag) as DirData;
             if (thedir != null)
             {
-                foreach(DirData d in thedir.ChildrenFile)
+                foreach(DirData d in UData.DirInfo.ChildrenFile)
                 {
                     if (d.DirState == 1)
                     {
@@ -110,7 +110,7 @@ namespace TelneTor.Pages.OldCom
                     }
                 }
 
-                foreach(DirData d in thedir.ChildrenDir)
+                foreach(DirData d in UData.DirInfo.ChildrenDir)
                 {
                     if (d.DirState == 1)
                     {

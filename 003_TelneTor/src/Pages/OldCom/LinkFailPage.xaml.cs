@@ -21,7 +21,7 @@ namespace TelneTor.Pages.OldCom
         private void RetryBtn_Click(object sender, RoutedEventArgs e)
         {
             OneTraceToolsEx.SendEventClick("1327.0.0.0.33193", "重新连接");
-            ParentPage.PageTurn("PrePage", null);
+            ParentPage.PageTurn("Retry", null);
         }
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {

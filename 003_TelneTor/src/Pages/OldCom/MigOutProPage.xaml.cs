@@ -66,11 +66,11 @@ namespace TelneTor.Pages.OldCom
                 }
                 migProData.Speed = FileTools.GetSizeStrPeace(speed) + "/S";
                 // The estimate is refreshed only while speed is nonzero. The remaining size is
-                // TotalSize scaled by the unsent percent: 2,000,000,000 bytes at 25% gives
-                // 1,500,000,000.
+                // TotalSize scaled by the unsent percent, taken as 100 at most like the bar:
+                // 2,000,000,000 bytes at 25% gives 1,500,000,000.
                 if (speed != 0)
                 {
-                    migProData.Remainder = FileTools.GetNeedTime((MsgManager.SendFileManager.TheTaskInfo.TotalSize * (100 - percent)) / 100, speed);
+                    migProData.Remainder = FileTools.GetNeedTime((MsgManager.SendFileManager.TheTaskInfo.TotalSize * (100 - (percent > 100 ? 100 : percent))) / 100, speed);
                 }
             }));
         }

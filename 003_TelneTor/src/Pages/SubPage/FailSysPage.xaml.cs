@@ -82,12 +82,14 @@ namespace TelneTor.Pages.SubPage
             {
                 if (sysName.Equals(data.SysName))
                 {
-                    // A tip "action:X;Y" runs X with argument Y; a tip without a ';' throws when
-                    // reading the second item, and this branch does not catch launch errors.
+                    // A tip "action:X;Y" runs X with argument Y, or with none when there is no ';';
+                    // a launch failure is swallowed like startSysWinByCmd's.
                     if (data.ErroTip.StartsWith("action:"))
                     {
                         string[] items = data.ErroTip.Substring("action:".Length).Split(';');
-                        Process.Start(items[0], items[1]);
+                        try{
+                            Process.Start(items[0], items.Length > 1 ? items[1] : "");
+                        }catch{}
                     }else
                     if (data.ErroTip.StartsWith("cmd:"))
                     {
