@@ -116,12 +116,11 @@ namespace WlanManager
         /// </summary>
         public static void AsyncOperationCompletedHandler<TResult>([In] IAsyncOperation<TResult> asyncInfo, [In] AsyncStatus asyncStatus)
         {
-            // The handler assumes the operation yields a WiFiConnectionResult, because the status
-            // line below dereferences the cast result.
-            var m = asyncInfo.GetResults() as WiFiConnectionResult;
+            // Only a completed operation has a result; an error or cancel is logged by its status.
+            var m = asyncStatus == AsyncStatus.Completed ? asyncInfo.GetResults() as WiFiConnectionResult : null;
 
             Logcat.Log("asyncStatus =" + asyncStatus.ToString());
-            Logcat.Log("result =" + m.ConnectionStatus.ToString());
+            Logcat.Log("result =" + m?.ConnectionStatus.ToString());
         }
 
         public static void TypedEventHandler<TSender, TResult>([In] TSender sender, [In] TResult args)

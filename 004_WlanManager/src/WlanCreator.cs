@@ -200,6 +200,7 @@ namespace WlanManager
             catch (Exception e)
             {
                 Logcat.Log(e.Message);
+                return e.Message;
             }
 
 
@@ -260,11 +261,14 @@ namespace WlanManager
         public static string GetModel()
         {
             string strModel = "";
-            ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem");
-            foreach (ManagementObject share in searcher.Get())
+            using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem"))
+            using (ManagementObjectCollection shares = searcher.Get())
             {
-                strModel = share["Model"].ToString().Trim();
-                break;
+                foreach (ManagementObject share in shares)
+                {
+                    strModel = share["Model"].ToString().Trim();
+                    break;
+                }
             }
             return strModel;
         }
@@ -380,13 +384,18 @@ namespace WlanManager
             }
 
             Task<String> task = StartWifiReal(index);
-            task.Wait();
-
-
-            if (wlanInterface != null)
+            try
             {
-                Wlan.ThrowIfError(Wlan.WlanConnect(wcc.clientHandle, id, ref curProfile, IntPtr.Zero));
+                task.Wait();
+            }
+            finally
+            {
+                // The user's Wi-Fi is joined again even when starting the hotspot throws.
+                if (wlanInterface != null)
+                {
+                    Wlan.ThrowIfError(Wlan.WlanConnect(wcc.clientHandle, id, ref curProfile, IntPtr.Zero));
 
+                }
             }
             wcc = null;
             Logcat.Log("=============StartWifi END==============");

@@ -44,8 +44,18 @@ namespace WlanManager
 					// The connection attempt was canceled.
 					return;
 				}
+				catch (Exception e)
+				{
+					// The connection failed or was declined.
+					Logcat.Log(e);
+					return;
+				}
+				if (wfdDevice == null)
+				{
+					return;
+				}
 
-				// The status handler is attached only after FromIdAsync succeeds, so a canceled
+				// The status handler is attached only after FromIdAsync succeeds, so a failed
 				// attempt leaves no subscription behind.
 				wfdDevice.ConnectionStatusChanged += OnConnectionStatusChanged;
 

@@ -34,6 +34,8 @@ namespace WlanManager
 
             // Get all Wi-Fi interface info as string
             string result = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
+            process.Dispose();
 
             // Check if result contains 'SSID' -> then we are connected to a Wi-Fi network.
             if (result.Contains("SSID"))
@@ -42,8 +44,10 @@ namespace WlanManager
                 string resultSubstring = result.Substring(result.IndexOf("SSID"));
                 // Remove all data until the first ':'
                 resultSubstring = resultSubstring.Substring(resultSubstring.IndexOf(":"));
-                // Cut away all other data of network like BSSID. Remove first ':' and space
-                resultSubstring = resultSubstring.Substring(2, resultSubstring.IndexOf("\n")).Trim();
+                // Cut away all other data of network like BSSID. Remove first ':' and space, and keep
+                // the rest of the line, or of the text when no newline follows
+                int lineEnd = resultSubstring.IndexOf("\n");
+                resultSubstring = (lineEnd < 0 ? resultSubstring.Substring(2) : resultSubstring.Substring(2, lineEnd - 2)).Trim();
 
                 // This is the value after the first "SSID" label, so it relies on the SSID line
                 // coming before the BSSID line.
