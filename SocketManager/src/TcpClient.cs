@@ -44,7 +44,7 @@ namespace SocketManager
                     //接收端接收数据
                     byte[] buffer = new byte[1];
                     s.Receive(buffer, buffer.Length, 0);
-                    if (buffer[0] == 0)
+                    if (buffer[0] == (byte)HandCode.OK)
                     {
                         m_clientSocket = s;
                         Logcat.Log("try to connect  connected");
@@ -229,7 +229,7 @@ namespace SocketManager
 
         private long Byte2Long(byte[] b)
         {
-            return (long)IPAddress.NetworkToHostOrder(BitConverter.ToInt64(b, 0));
+            return IPAddress.NetworkToHostOrder(BitConverter.ToInt64(b, 0));
         }
 
         // 按长度分块接收数据，内存随实际收到的数据增长

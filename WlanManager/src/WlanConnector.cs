@@ -75,7 +75,7 @@ namespace WlanManager
             {
                 firstWiFiAdapter = await WiFiAdapter.FromIdAsync(devices[0].Id);
             }
-            Logcat.Log("WiFiAccessStatus.firstWiFiAdapter " + ((object)firstWiFiAdapter)?.ToString());
+            Logcat.Log("WiFiAccessStatus.firstWiFiAdapter " + firstWiFiAdapter?.ToString());
             return firstWiFiAdapter != null;
         }
         public static async Task<List<WiFiAvailableNetwork>> ScanReal()

@@ -25,7 +25,7 @@ namespace TelneTor.Control
         // With no subscribers the event is null, so the setter just stores the value.
         if (this.PropertyChanged == null)
           return;
-        this.PropertyChanged((object) this, new PropertyChangedEventArgs("PopupShow"));
+        this.PropertyChanged(this, new PropertyChangedEventArgs("PopupShow"));
       }
     }
 
@@ -37,7 +37,7 @@ namespace TelneTor.Control
         this.popWidth = value;
         if (this.PropertyChanged == null)
           return;
-        this.PropertyChanged((object) this, new PropertyChangedEventArgs("PopWidth"));
+        this.PropertyChanged(this, new PropertyChangedEventArgs("PopWidth"));
       }
     }
 
@@ -49,7 +49,7 @@ namespace TelneTor.Control
         this.popHeight = value;
         if (this.PropertyChanged == null)
           return;
-        this.PropertyChanged((object) this, new PropertyChangedEventArgs("PopHeight"));
+        this.PropertyChanged(this, new PropertyChangedEventArgs("PopHeight"));
       }
     }
 
@@ -61,7 +61,7 @@ namespace TelneTor.Control
         this.isEnable = value;
         if (this.PropertyChanged == null)
           return;
-        this.PropertyChanged((object) this, new PropertyChangedEventArgs("IsEnable"));
+        this.PropertyChanged(this, new PropertyChangedEventArgs("IsEnable"));
       }
     }
   }

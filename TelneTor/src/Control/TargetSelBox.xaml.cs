@@ -1,7 +1,6 @@
 using TelneTor;
 using TelneTor.MsgManager;
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
@@ -25,7 +24,7 @@ namespace TelneTor.Control
     public List<DriverInfo> TargetItems
     {
       get => (List<DriverInfo>) this.GetValue(TargetSelBox.TargetsSourceProperty);
-      set => this.SetValue(TargetSelBox.TargetsSourceProperty, (object) value);
+      set => this.SetValue(TargetSelBox.TargetsSourceProperty, value);
     }
 
     public static void TargetsChangedCallback(
@@ -50,7 +49,7 @@ namespace TelneTor.Control
         new TargetSelBoxItem()
         {
           ShowLabel = driver.Name,
-          Data = (object) driver
+          Data = driver
         });
       return targetSelBoxItemList;
     }
@@ -59,16 +58,16 @@ namespace TelneTor.Control
 
     public event RoutedPropertyChangedEventHandler<object> TargetSelBoxBroad
     {
-      add => this.AddHandler(TargetSelBox.TargetSelBoxBroadEvnet, (Delegate) value);
-      remove => this.RemoveHandler(TargetSelBox.TargetSelBoxBroadEvnet, (Delegate) value);
+      add => this.AddHandler(TargetSelBox.TargetSelBoxBroadEvnet, value);
+      remove => this.RemoveHandler(TargetSelBox.TargetSelBoxBroadEvnet, value);
     }
 
     public static readonly RoutedEvent TargetSelChangeEvnet = EventManager.RegisterRoutedEvent(nameof (TargetSelChange), RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<object>), typeof (TargetSelBox));
 
     public event RoutedPropertyChangedEventHandler<object> TargetSelChange
     {
-      add => this.AddHandler(TargetSelBox.TargetSelChangeEvnet, (Delegate) value);
-      remove => this.RemoveHandler(TargetSelBox.TargetSelChangeEvnet, (Delegate) value);
+      add => this.AddHandler(TargetSelBox.TargetSelChangeEvnet, value);
+      remove => this.RemoveHandler(TargetSelBox.TargetSelChangeEvnet, value);
     }
 
     public static readonly DependencyProperty SateFlagProperty = DependencyProperty.Register("SateFlag", typeof (int), typeof (TargetSelBox), new PropertyMetadata(new PropertyChangedCallback(TargetSelBox.SateFlagChangedCallback)));
@@ -76,7 +75,7 @@ namespace TelneTor.Control
     public int SateFlag
     {
       get => (int) this.GetValue(TargetSelBox.SateFlagProperty);
-      set => this.SetValue(TargetSelBox.SateFlagProperty, (object) value);
+      set => this.SetValue(TargetSelBox.SateFlagProperty, value);
     }
 
     public static void SateFlagChangedCallback(
@@ -91,7 +90,7 @@ namespace TelneTor.Control
     public bool PopupShow
     {
       get => (bool) this.GetValue(TargetSelBox.PopupShowProperty);
-      set => this.SetValue(TargetSelBox.PopupShowProperty, (object) value);
+      set => this.SetValue(TargetSelBox.PopupShowProperty, value);
     }
 
     public static void PopupShowChangedCallback(
@@ -111,7 +110,7 @@ namespace TelneTor.Control
     public int BtnHeight
     {
       get => (int) this.GetValue(TargetSelBox.BtnHeightProperty);
-      set => this.SetValue(TargetSelBox.BtnHeightProperty, (object) value);
+      set => this.SetValue(TargetSelBox.BtnHeightProperty, value);
     }
 
     public static void BtnHeightChangedCallback(
@@ -120,23 +119,23 @@ namespace TelneTor.Control
     {
       TargetSelBox targetSelBox = (TargetSelBox) sender;
       // The Border height is a double, while BtnHeight is a whole number of units.
-      targetSelBox.SelectBtn.Height = (double) (int) arg.NewValue;
+      targetSelBox.SelectBtn.Height = (int) arg.NewValue;
     }
 
-    public static readonly DependencyProperty PopWidthProperty = DependencyProperty.Register("PopWidth", typeof (int), typeof (TargetSelBox), (PropertyMetadata) null);
+    public static readonly DependencyProperty PopWidthProperty = DependencyProperty.Register("PopWidth", typeof (int), typeof (TargetSelBox), null);
 
     public int PopWidth
     {
       get => (int) this.GetValue(TargetSelBox.PopWidthProperty);
-      set => this.SetValue(TargetSelBox.PopWidthProperty, (object) value);
+      set => this.SetValue(TargetSelBox.PopWidthProperty, value);
     }
 
-    public static readonly DependencyProperty PopHeightProperty = DependencyProperty.Register("PopHeight", typeof (int), typeof (TargetSelBox), (PropertyMetadata) null);
+    public static readonly DependencyProperty PopHeightProperty = DependencyProperty.Register("PopHeight", typeof (int), typeof (TargetSelBox), null);
 
     public int PopHeight
     {
       get => (int) this.GetValue(TargetSelBox.PopHeightProperty);
-      set => this.SetValue(TargetSelBox.PopHeightProperty, (object) value);
+      set => this.SetValue(TargetSelBox.PopHeightProperty, value);
     }
 
     public static readonly DependencyProperty ItemsSourceProperty = DependencyProperty.Register("ItemsSource", typeof (List<TargetSelBoxItem>), typeof (TargetSelBox), new PropertyMetadata(new PropertyChangedCallback(TargetSelBox.ItemsChangedCallback)));
@@ -149,7 +148,7 @@ namespace TelneTor.Control
     public List<TargetSelBoxItem> ItemsSource
     {
       get => (List<TargetSelBoxItem>) this.GetValue(TargetSelBox.ItemsSourceProperty);
-      set => this.SetValue(TargetSelBox.ItemsSourceProperty, (object) value);
+      set => this.SetValue(TargetSelBox.ItemsSourceProperty, value);
     }
 
     public static void ItemsChangedCallback(
@@ -197,7 +196,7 @@ namespace TelneTor.Control
         // Logs the value held before this set. Bindings call SetValue directly and skip this
         // wrapper, so list clicks are not logged here.
         ToolManager.Logcat.WriteLine("TargetDriver " + this.TargetDriver.ToString());
-        this.SetValue(TargetSelBox.ItemsSelectProperty, (object) value);
+        this.SetValue(TargetSelBox.ItemsSelectProperty, value);
       }
     }
 
@@ -213,8 +212,8 @@ namespace TelneTor.Control
       targetSelBox.SelectLabel.Text = targetSelBox.TargetSelBoxItems[newValue].ShowLabel;
       // The old and new values are always 0 and 1, not indices, so handlers should read
       // TargetDriver instead.
-      RoutedPropertyChangedEventArgs<object> args = new RoutedPropertyChangedEventArgs<object>((object) 0, (object) 1, TargetSelBox.TargetSelChangeEvnet);
-      targetSelBox.RaiseEvent((RoutedEventArgs) args);
+      RoutedPropertyChangedEventArgs<object> args = new RoutedPropertyChangedEventArgs<object>(0, 1, TargetSelBox.TargetSelChangeEvnet);
+      targetSelBox.RaiseEvent(args);
     }
 
     public TargetSelBox()
@@ -255,7 +254,7 @@ namespace TelneTor.Control
 
     private void UserControl_Loaded(object sender, RoutedEventArgs e)
     {
-      this.ListBox.ItemsSource = (IEnumerable) this.TargetSelBoxItems;
+      this.ListBox.ItemsSource = this.TargetSelBoxItems;
     }
 
     private void SelectBtn_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
@@ -277,7 +276,7 @@ namespace TelneTor.Control
       {
         // Raised only when opening, before PopupShow becomes true, so handlers run while this list
         // is still closed.
-        this.RaiseEvent((RoutedEventArgs) new RoutedPropertyChangedEventArgs<object>((object) 0, (object) 1, TargetSelBox.TargetSelBoxBroadEvnet));
+        this.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(0, 1, TargetSelBox.TargetSelBoxBroadEvnet));
         this.PopupShow = true;
       }
     }

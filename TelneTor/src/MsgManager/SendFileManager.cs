@@ -44,10 +44,10 @@ namespace TelneTor.MsgManager
         static List<long> CurFlowList = new List<long>();
         static long LastFlowSize = 0;
 
-        private const AskCloseType StopCancel = (AskCloseType)0;
-        private const AskCloseType StopBreak = (AskCloseType)1;
+        private const AskCloseType StopCancel = AskCloseType.CANCEL;
+        private const AskCloseType StopBreak = AskCloseType.BREAK;
         private const AskCloseType StopNone = (AskCloseType)3;
-        private const FileDealType DefaultDealType = (FileDealType)2;
+        private const FileDealType DefaultDealType = FileDealType.Cover;
 
         public static AskCloseType TaskStopType = StopNone;
         private static readonly object obj = new object();
