@@ -30,10 +30,8 @@ namespace SocketManager
             {
                 try
                 {
-                    string ipAddr = addr;
-                    int port = m_serverPort;
-                    IPAddress ipAdd = IPAddress.Parse(ipAddr);
-                    IPEndPoint ipEndpoint = new IPEndPoint(ipAdd, port);
+                    IPAddress ipAdd = IPAddress.Parse(addr);
+                    IPEndPoint ipEndpoint = new IPEndPoint(ipAdd, m_serverPort);
                     Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                     s.Connect(ipEndpoint);
                     //发送端发送数据
@@ -75,10 +73,8 @@ namespace SocketManager
             Logcat.Log("ReCreateClientSocket " + server);
             try
             {
-                string ipAddr = server;
-                int port = m_serverPort;
-                IPAddress ipAdd = IPAddress.Parse(ipAddr);
-                IPEndPoint ipEndpoint = new IPEndPoint(ipAdd, port);
+                IPAddress ipAdd = IPAddress.Parse(server);
+                IPEndPoint ipEndpoint = new IPEndPoint(ipAdd, m_serverPort);
                 Socket s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 s.Connect(ipEndpoint);
                 Logcat.Log("try to connect " + ipAdd.ToString() + " - " + m_matchCode);
@@ -96,10 +92,8 @@ namespace SocketManager
             Socket s = null;
             try
             {
-                string ipAddr = server;
-                int port = m_serverPort;
-                IPAddress ipAdd = IPAddress.Parse(ipAddr);
-                IPEndPoint ipEndpoint = new IPEndPoint(ipAdd, port);
+                IPAddress ipAdd = IPAddress.Parse(server);
+                IPEndPoint ipEndpoint = new IPEndPoint(ipAdd, m_serverPort);
                 // (2)使用Socket
                 s = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
                 s.Connect(ipEndpoint);
@@ -123,7 +117,7 @@ namespace SocketManager
                     ret = true;
                     m_clientSocket = s;
                     Logcat.Log("try to connect  connected");
-                    TheServerIp = ipAddr;
+                    TheServerIp = server;
                 }
                 else if (buffer[0] == (byte)HandCode.MatchUserFull)
                 {
@@ -370,7 +364,7 @@ namespace SocketManager
             return msg;
         }
 
-        public String PostMsgToSever(String msg)
+        public String PostMsgToServer(String msg)
         {
             if (m_clientSocket == null)
             {
@@ -378,7 +372,7 @@ namespace SocketManager
             }
             try
             {
-                Logcat.Log("PostMsgToSever.Send==" + msg);
+                Logcat.Log("PostMsgToServer.Send==" + msg);
                 byte[] bytes = Encoding.UTF8.GetBytes(msg);
                 int postRet = m_clientSocket.Send(bytes, bytes.Length, 0);
                 Logcat.Log("clientSocket.Send==" + postRet.ToString());
@@ -390,13 +384,13 @@ namespace SocketManager
             }
             catch (System.Net.Sockets.SocketException ex)
             {
-                Logcat.Log("PostMsgToSever.SocketException==" + ex.Message);
+                Logcat.Log("PostMsgToServer.SocketException==" + ex.Message);
                 // socket异常
                 return "SE";
             }
             catch (Exception ex2)
             {
-                Logcat.Log("PostMsgToSever.Exception==" + ex2.Message);
+                Logcat.Log("PostMsgToServer.Exception==" + ex2.Message);
             }
             return "";
         }

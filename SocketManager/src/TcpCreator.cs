@@ -114,13 +114,12 @@ namespace SocketManager
             tcpServer.m_doUpdateConnectedStatus = doConnectionUpdateStatus;
             tcpServer.Start();
             Logcat.Log("CreateServer localIP===" + localIP);
-            var hostName = localPort;
             if (string.IsNullOrEmpty(localIP)) return;
             ssdpDevice = new SsdpRootDevice
             {
                 CacheLifetime = TimeSpan.FromMinutes(30),
                 //设置公布的服务的地址
-                Location = new Uri($"http://{localIP}:{hostName}")
+                Location = new Uri($"http://{localIP}:{localPort}")
             };
             ssdpDevice.DeviceTypeNamespace = "SocketManager";
             ssdpDevice.DeviceType = "SocketManagerDevice";

@@ -34,9 +34,8 @@ namespace SocketManager
             {
                 string remoteAddr = "0.0.0.0";
                 int port = 8888;
-                string matchCode = code;
                 Logcat.Log("ConnectServer code===" + code);
-                tcpClient = new TcpClient(remoteAddr, port, matchCode);
+                tcpClient = new TcpClient(remoteAddr, port, code);
                 bool result = tcpClient.Connect();
                 Logcat.Log("ConnectServer result===" + result.ToString());
                 TcpConnectListener?.Invoke(result);
@@ -49,7 +48,7 @@ namespace SocketManager
         {
             if (tcpClient != null)
             {
-                return tcpClient.PostMsgToSever(msg);
+                return tcpClient.PostMsgToServer(msg);
             }
             return "";
         }

@@ -85,22 +85,22 @@ namespace SocketManager
                 try
                 {
                     Logcat.Log("UdpScaner ServerRecvMsg  MatchCode===" + MatchCode);
-                    EndPoint servmessendpoint = new IPEndPoint(IPAddress.Any, 0);
+                    EndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
                     Logcat.Log("UdpScaner ServerRecvMsg IPEndPoint");
                     var data = new byte[256];
                     // ReceiveFrom blocks until a datagram arrives. Closing Server makes it throw,
                     // which ends the loop.
-                    var sumNm = Server.ReceiveFrom(data, ref servmessendpoint);
+                    var length = Server.ReceiveFrom(data, ref remoteEndPoint);
                     Logcat.Log("UdpScaner ServerRecvMsg  MatchCode=== ReceiveFrom");
-                    var msg = Encoding.UTF8.GetString(data, 0, sumNm);
+                    var msg = Encoding.UTF8.GetString(data, 0, length);
                     Logcat.Log("UdpScaner ServerRecvMsg  msg===" + msg);
                     // Only an exact match is echoed. The reply goes back to the sender's address
                     // and port, which is 9002 for a client from this class.
                     if (msg == MatchCode)
                     {
-                        var ClintAddr = ((IPEndPoint)servmessendpoint).Address.ToString();
-                        Logcat.Log("UdpScaner ClientRecvMsg  ClintAddr===" + ClintAddr);
-                        Server.SendTo(Encoding.UTF8.GetBytes(msg), servmessendpoint);
+                        var clientAddr = ((IPEndPoint)remoteEndPoint).Address.ToString();
+                        Logcat.Log("UdpScaner ClientRecvMsg  clientAddr===" + clientAddr);
+                        Server.SendTo(Encoding.UTF8.GetBytes(msg), remoteEndPoint);
                     }
                 }
                 catch (Exception ex)
@@ -148,14 +148,14 @@ namespace SocketManager
             {
                 try
                 {
-                    EndPoint servmessendpoint = new IPEndPoint(IPAddress.Any, 0);
+                    EndPoint remoteEndPoint = new IPEndPoint(IPAddress.Any, 0);
                     var data = new byte[256];
-                    var sumNm = Client.ReceiveFrom(data, ref servmessendpoint);
-                    var msg = Encoding.UTF8.GetString(data, 0, sumNm);
+                    var length = Client.ReceiveFrom(data, ref remoteEndPoint);
+                    var msg = Encoding.UTF8.GetString(data, 0, length);
                     Logcat.Log("UdpScaner ClientRecvMsg  msg===" + msg);
                     if (msg == MatchCode)
                     {
-                        serverAddr = ((IPEndPoint)servmessendpoint).Address.ToString();
+                        serverAddr = ((IPEndPoint)remoteEndPoint).Address.ToString();
                         Logcat.Log("UdpScaner ClientRecvMsg  serverAddr===" + serverAddr);
                         break;
                     }
@@ -167,10 +167,10 @@ namespace SocketManager
             }
         }
 
-        private static void BroadCastMathCode(string code, int count)
+        private static void BroadCastMatchCode(string code, int count)
         {
-            Logcat.Log("UdpScaner BroadCastMathCode  code===" + code);
-            Logcat.Log("UdpScaner BroadCastMathCode  count===" + count);
+            Logcat.Log("UdpScaner BroadCastMatchCode  code===" + code);
+            Logcat.Log("UdpScaner BroadCastMatchCode  count===" + count);
             try
             {
                 var interArray = NetworkInterface.GetAllNetworkInterfaces().Where(a => a.SupportsMulticast).Where(a => a.OperationalStatus == OperationalStatus.Up).Where(a => a.NetworkInterfaceType != NetworkInterfaceType.Loopback).Where(a => a.GetIPProperties().GetIPv4Properties() != null).Where(a => a.GetIPProperties().UnicastAddresses.Any(ua => ua.Address.AddressFamily == AddressFamily.InterNetwork)).Where(a => a.GetIPProperties().UnicastAddresses.Any(ua => ua.IsDnsEligible));
@@ -213,7 +213,7 @@ namespace SocketManager
             // empty result.
             if (string.IsNullOrEmpty(serverAddr) && count < 5)
             {
-                BroadCastMathCode(code, count += 1);
+                BroadCastMatchCode(code, count += 1);
             }
         }
 
@@ -242,7 +242,7 @@ namespace SocketManager
             threadClientRecv.IsBackground = true;
             threadClientRecv.Start();
             // Blocks the caller for the whole retry sequence.
-            BroadCastMathCode(code, 0);
+            BroadCastMatchCode(code, 0);
             try
             {
                 threadClientRecv.Abort();
