@@ -31,32 +31,32 @@ namespace WlanManager
                     return null;
                 }
             }
-            List<WiFiAvailableNetwork> list2 = await ScanReal();
+            List<WiFiAvailableNetwork> networks = await ScanReal();
             // A null result means the scan failed, and an empty list means it ran but matched
             // nothing, so callers can tell the two cases apart.
-            if (list2 == null)
+            if (networks == null)
             {
                 return null;
             }
-            if (list2.Count == 0)
+            if (networks.Count == 0)
             {
                 return list;
             }
-            foreach (WiFiAvailableNetwork point2 in list2)
+            foreach (WiFiAvailableNetwork network in networks)
             {
                 // A network is kept only when WlanCreator returns settings for its SSID. The live
-                // network object is attached so that Connnect can pass it to ConnectAsync.
-                LinkData point = WlanCreator.GetLinkRealPointFrom(point2.Ssid);
+                // network object is attached so that Connect can pass it to ConnectAsync.
+                LinkData point = WlanCreator.GetLinkRealPointFrom(network.Ssid);
                 if (point != null)
                 {
-                    point.point = point2;
+                    point.point = network;
                     list.Add(point);
                 }
             }
             return list;
         }
 
-        private static async void StopConncet()
+        private static async void StopConnect()
         {
 
         }
@@ -134,9 +134,9 @@ namespace WlanManager
             }
         }
 
-        public static async Task<WiFiConnectionResult> Connnect(LinkData data)
+        public static async Task<WiFiConnectionResult> Connect(LinkData data)
         {
-            StopConncet();
+            StopConnect();
             // Manual reconnection means the adapter will not rejoin this network on its own after
             // the connection drops. This call needs ScanStart to have set the adapter first.
             var result = await firstWiFiAdapter.ConnectAsync((WiFiAvailableNetwork)data.point, WiFiReconnectionKind.Manual);

@@ -8,8 +8,8 @@ namespace WlanManager
     public partial class WlanCreator
     {
         /// <summary>
-        /// Keeps the user's own hotspot settings in ppp, then opens the hotspot with this SSID and
-        /// passphrase; null when it can't.
+        /// Keeps the user's own hotspot settings in userApConfig, then opens the hotspot with this
+        /// SSID and passphrase; null when it can't.
         /// </summary>
         private static async Task<NetworkOperatorTetheringOperationResult> StartWiFiAsync(string ssid, string passphrase)
         {
@@ -17,9 +17,9 @@ namespace WlanManager
             {
                 var manager = NetworkOperatorTetheringManager;
                 if (manager == null) return null;
-                if (ppp == null)
+                if (userApConfig == null)
                 {
-                    ppp = manager.GetCurrentAccessPointConfiguration();
+                    userApConfig = manager.GetCurrentAccessPointConfiguration();
                     TimeoutEnabled = NetworkOperatorTetheringManager.IsNoConnectionsTimeoutEnabled();
                 }
                 NetworkOperatorTetheringManager.DisableNoConnectionsTimeout();

@@ -56,7 +56,7 @@ namespace WlanManager
         private static WiFiDirectAdvertisementHandler WiFiDirectAdListener;
         private static WfdDeviceStatusChanged WfdDeviceListener;
 
-        private static NetworkOperatorTetheringAccessPointConfiguration ppp = null;
+        private static NetworkOperatorTetheringAccessPointConfiguration userApConfig = null;
         private static WiFiDirectAdvertisementPublisher publisher = null;
         static IReadOnlyList<EndpointPair> EndpointPairs = null;
 
@@ -169,25 +169,25 @@ namespace WlanManager
 
                 if (reset)
                 {
-                    if (ppp == null)
+                    if (userApConfig == null)
                     {
                     String computerName = System.Environment.GetEnvironmentVariable("computername");
                         if (string.IsNullOrEmpty(computerName))
                         {
                             computerName = "MiPC";
                         }
-                        NetworkOperatorTetheringAccessPointConfiguration tth = new NetworkOperatorTetheringAccessPointConfiguration();
+                        NetworkOperatorTetheringAccessPointConfiguration apConfig = new NetworkOperatorTetheringAccessPointConfiguration();
 
-                        tth.Band = TetheringWiFiBand.FiveGigahertz;
-                        tth.Ssid = computerName;
-                        tth.Passphrase = "12345678";
+                        apConfig.Band = TetheringWiFiBand.FiveGigahertz;
+                        apConfig.Ssid = computerName;
+                        apConfig.Passphrase = "12345678";
 
-                    await NetworkOperatorTetheringManager.ConfigureAccessPointAsync(tth);
+                    await NetworkOperatorTetheringManager.ConfigureAccessPointAsync(apConfig);
                         Logcat.Log("NetworkOperatorTetheringManager.ConfigureAccessPointAsync");
                     }
                     else
                     {
-                        await NetworkOperatorTetheringManager.ConfigureAccessPointAsync(ppp);
+                        await NetworkOperatorTetheringManager.ConfigureAccessPointAsync(userApConfig);
                         Logcat.Log("NetworkOperatorTetheringManager.ConfigureAccessPointAsync");
                     }
 
@@ -317,10 +317,10 @@ namespace WlanManager
             Thread.Sleep(500);
 
             String pcName = GetPcName();
-            String Passwordad = WlanCreator.GenPasswordMix();
-            String index2 = WlanCreator.GenMatchCodeMix(index);
+            String passwordMix = WlanCreator.GenPasswordMix();
+            String matchCodeMix = WlanCreator.GenMatchCodeMix(index);
 
-            var ssidKey = "L" + pcName + "j" + Passwordad + index2;
+            var ssidKey = "L" + pcName + "j" + passwordMix + matchCodeMix;
 
             Logcat.Log("ssid==>" + ssidKey);
 
@@ -359,10 +359,10 @@ namespace WlanManager
         public static String StartWifi(int index)
         {
             Logcat.Log("=============StartWifi Start==============");
-            WlanClient wcc = new WlanClient();
+            WlanClient wlanClient = new WlanClient();
             Logcat.Log("WlanClient Create====");
             WlanClient.WlanInterface wlanInterface = null;
-            foreach (WlanClient.WlanInterface wlanIface in wcc.Interfaces)
+            foreach (WlanClient.WlanInterface wlanIface in wlanClient.Interfaces)
             {
                 if (wlanIface.InterfaceState == Wlan.WlanInterfaceState.Connected)
                 {
@@ -380,7 +380,7 @@ namespace WlanManager
                 curProfile.profile = wlanInterface.CurrentConnection.profileName;
                 curProfile.dot11BssType = Wlan.Dot11BssType.Any;
                 curProfile.flags = 0;
-                Wlan.WlanDisconnect(wcc.clientHandle, wlanInterface.info.interfaceGuid, IntPtr.Zero);
+                Wlan.WlanDisconnect(wlanClient.clientHandle, wlanInterface.info.interfaceGuid, IntPtr.Zero);
             }
 
             Task<String> task = StartWifiReal(index);
@@ -393,11 +393,11 @@ namespace WlanManager
                 // The user's Wi-Fi is joined again even when starting the hotspot throws.
                 if (wlanInterface != null)
                 {
-                    Wlan.ThrowIfError(Wlan.WlanConnect(wcc.clientHandle, id, ref curProfile, IntPtr.Zero));
+                    Wlan.ThrowIfError(Wlan.WlanConnect(wlanClient.clientHandle, id, ref curProfile, IntPtr.Zero));
 
                 }
             }
-            wcc = null;
+            wlanClient = null;
             Logcat.Log("=============StartWifi END==============");
 
             return task.Result;
@@ -593,19 +593,19 @@ namespace WlanManager
             {
                 return null;
             }
-            string psword = GetThePassword(ssid);
-            if (string.IsNullOrEmpty(psword))
+            string password = GetThePassword(ssid);
+            if (string.IsNullOrEmpty(password))
             {
                 return null;
             }
 
-            WlanLinker.LinkData lkdata = new WlanLinker.LinkData();
-            lkdata.name = GetTheSSName(ssid);
-            lkdata.ssid = ssid;
-            lkdata.code = match;
-            lkdata.word = psword;
+            WlanLinker.LinkData linkData = new WlanLinker.LinkData();
+            linkData.name = GetTheSSName(ssid);
+            linkData.ssid = ssid;
+            linkData.code = match;
+            linkData.word = password;
 
-            return lkdata;
+            return linkData;
         }
 
         public static String GetTheSSName(String ssid)
