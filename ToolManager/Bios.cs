@@ -9,22 +9,22 @@ namespace ToolManager
     /// </summary>
     public static class Bios
     {
-        private static string modal = null;
+        private static string model = null;
 
         /// <summary>
         /// The model name (Win32_ComputerSystem.Model), or the computer's name when WMI can't
         /// tell it.
         /// </summary>
-        public static string Modal
+        public static string Model
         {
             get
             {
-                if (modal == null)
+                if (model == null)
                 {
-                    modal = ReadWmi("Win32_ComputerSystem", "Model");
-                    if (modal == "") modal = Environment.MachineName;
+                    model = ReadWmi("Win32_ComputerSystem", "Model");
+                    if (model == "") model = Environment.MachineName;
                 }
-                return modal;
+                return model;
             }
         }
 

@@ -274,7 +274,7 @@ namespace WlanManager
         }
         private static String GetPcName()
         {
-            String computerName = Bios.Modal;
+            String computerName = Bios.Model;
             if (string.IsNullOrEmpty(computerName))
             {
                 computerName = GetModel();

@@ -28,7 +28,7 @@ namespace TelneTor.MsgDeal
         /// <summary>
         /// Sent as comName in every request unless a caller passes its own value.
         /// </summary>
-        public static string ComMame= Bios.Modal;
+        public static string ComMame= Bios.Model;
 
         /// <summary>
         /// Counts consecutive "SE" replies across all calls, not per message.

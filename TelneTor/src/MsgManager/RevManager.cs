@@ -54,7 +54,7 @@ namespace TelneTor.MsgManager
                 new SimpleMsgAck()
                 {
                     result = result,
-                    comName = ToolManager.Bios.Modal,
+                    comName = ToolManager.Bios.Model,
                     jsonMsg = json
                 };
             PostMsgData<SimpleMsgAck> postMsgData = new PostMsgData<SimpleMsgAck>()
@@ -242,7 +242,7 @@ namespace TelneTor.MsgManager
                             users = users,
                             apps = apps,
                             usrPath = FileTools.UserProfile,
-                            modal = ToolManager.Bios.Modal
+                            modal = ToolManager.Bios.Model
                         };
                         // Set only after TheMsgTaskInfo is assigned, so a reader that sees 2 also
                         // sees the data.

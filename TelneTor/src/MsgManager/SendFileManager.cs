@@ -22,7 +22,7 @@ namespace TelneTor.MsgManager
     public class SendFileManager
     {
         public static String UserPath = null;
-        public static String TargetModal = null;
+        public static String TargetModel = null;
         public static TaskInfo TheTaskInfo = null;
         public static string PathSys = null;
 

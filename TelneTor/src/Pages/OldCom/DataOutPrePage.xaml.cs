@@ -37,7 +37,7 @@ namespace TelneTor.Pages.OldCom
                         MsgDeal.PostManager.PostGetDesInfo(DealGetDesInfo);
                         return;
                     }
-                    MsgManager.SendFileManager.TargetModal = buf.modal;
+                    MsgManager.SendFileManager.TargetModel = buf.modal;
                     MsgManager.SendFileManager.UserPath = buf.usrPath;
                     MsgManager.DataSelManager.CreateAllData(buf.dirvers, buf.users, buf.apps, true);
                     // An empty TaskId means a fresh transfer; otherwise the earlier task is loaded

@@ -71,7 +71,7 @@ namespace TelneTor.Pages.OldCom
             // Assigned after every field is filled so the bindings read complete values.
             DataContext = showData;
             // Ticks divided by 10000 give milliseconds, and bytes divided by 1024 twice give MiB.
-            OneTraceToolsEx.SendEventFinish((int)(totalTimeLong / 10000), TheTaskInfo.HasSendCount, TheTaskInfo.HasSetAppCount, TheTaskInfo.HasSetSysCount, (TheTaskInfo.HasSendSize/1024/1024), TheTaskInfo.FailFiles.Count, TheTaskInfo.FailAppList.Count, TheTaskInfo.FailSysList.Count, SendFileManager.TargetModal);
+            OneTraceToolsEx.SendEventFinish((int)(totalTimeLong / 10000), TheTaskInfo.HasSendCount, TheTaskInfo.HasSetAppCount, TheTaskInfo.HasSetSysCount, (TheTaskInfo.HasSendSize/1024/1024), TheTaskInfo.FailFiles.Count, TheTaskInfo.FailAppList.Count, TheTaskInfo.FailSysList.Count, SendFileManager.TargetModel);
         }
         private void FailFileBtn_Click(object sender, RoutedEventArgs e)
         {
