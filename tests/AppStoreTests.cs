@@ -24,7 +24,7 @@ namespace TelneTor.Tests
             var plug = PlugManager.GetInstance();
             var errors = new List<string>();
             var end = new ManualResetEventSlim();
-            plug.SetCallBack((name, process, downPro, peace, size, total, state, errorCode) =>
+            plug.SetCallBack((name, process, downPro, piece, size, total, state, errorCode) =>
             {
                 if (errorCode == 1) errors.Add(name);
                 if (name == "" && process == 100) end.Set();

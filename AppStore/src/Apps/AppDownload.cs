@@ -35,11 +35,11 @@ namespace AppStore.Apps
         {
             string path = Path.Combine(Files.AppDir, string.IsNullOrEmpty(info.fileName) ? info.appName + ".exe" : info.fileName);
             int last = -1;
-            bool ok = new FileDownTask(info.downloadUrl, path).Run((percent, peace) =>
+            bool ok = new FileDownTask(info.downloadUrl, path).Run((percent, piece) =>
             {
                 if (percent == last) return;
                 last = percent;
-                callBack(info.appName, percent, 1, 0, peace);
+                callBack(info.appName, percent, 1, 0, piece);
             });
             if (!ok)
             {

@@ -20,6 +20,6 @@ namespace AppStore.Apps
         public int errorCode;
         public long Size;
         public int appDownPro;
-        public long Peace;
+        public long Piece;
     }
 }

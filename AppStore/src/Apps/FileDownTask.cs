@@ -12,7 +12,7 @@ namespace AppStore.Apps
     {
         public static int TASKCOUNT = 0;
 
-        public delegate void Progress(int percent, long peace);
+        public delegate void Progress(int percent, long piece);
 
         private readonly string url;
         private readonly string path;

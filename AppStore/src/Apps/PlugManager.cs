@@ -15,7 +15,7 @@ namespace AppStore.Apps
 
         int CurDealAppIndex = -1;
 
-        AppDownload AppManager;
+        AppDownload Downloader;
 
         public bool NetError = false;
 
@@ -73,7 +73,7 @@ namespace AppStore.Apps
         public void Start()
         {
             NetError = false;
-            AppManager = new AppDownload(SefDownloadCallBack);
+            Downloader = new AppDownload(OnAppTaskCallBack);
         }
 
         public void SetNetError(bool flag ,bool broad)
@@ -95,7 +95,7 @@ namespace AppStore.Apps
                             State = 6,
                             errorCode = 1,
                             appDownPro = 0,
-                            Peace =0
+                            Piece =0
                         });
                     }
                     else
@@ -116,7 +116,7 @@ namespace AppStore.Apps
                             State = 6,
                             errorCode = 1,
                             appDownPro = 0,
-                            Peace = 0
+                            Piece = 0
                         });
                     }
                 }
@@ -126,7 +126,7 @@ namespace AppStore.Apps
 
       
 
-        public void SefDownloadCallBack(string tag, int process,int state,int errCode, long peace)
+        public void OnAppTaskCallBack(string tag, int process,int state,int errCode, long piece)
         {
             // While NetError is set, progress and state changes are ignored and the queue does not
             // advance.
@@ -172,7 +172,7 @@ namespace AppStore.Apps
                 appName = tag,
                 State = state,
                 upPercent = upPercent,
-                Peace = peace,
+                Piece = piece,
                 appDownPro = process,
                 errorCode = NetError?1: errCode
             };
@@ -218,7 +218,7 @@ namespace AppStore.Apps
                     appName = "",
                     State = 0,
                     errorCode = 0,
-                    Peace = 0,
+                    Piece = 0,
                     upPercent = 100
                 };
                 SendData(infoForPipe2);
@@ -239,7 +239,7 @@ namespace AppStore.Apps
                     appName = info.appName,
                     State = 4,
                     errorCode = 0,
-                    Peace = 0,
+                    Piece = 0,
                     upPercent = upPercent,
                     appDownPro = 100
                 };
@@ -265,7 +265,7 @@ namespace AppStore.Apps
                     appName = info.appName,
                     State = 6,
                     errorCode = 2,
-                    Peace = 0,
+                    Piece = 0,
                     upPercent = TotalSize == 0 ? 100 : (int)(HasFileSize * 100 / TotalSize),
                     appDownPro = 0
                 };
@@ -280,8 +280,8 @@ namespace AppStore.Apps
                 return;
             }
             // Only items that pass the checks above reach the download task; completion comes back
-            // through SefDownloadCallBack.
-            AppManager.CheckAndDoTask(info);
+            // through OnAppTaskCallBack.
+            Downloader.CheckAndDoTask(info);
         }
         public string GetTheAppPath(string name)
         {
@@ -290,7 +290,7 @@ namespace AppStore.Apps
                 Console.WriteLine("GetTheAppPath 请输入正确的应用名称");
                 return "请输入正确的应用名称";
             }
-            string path = AppManager.CheckAppPath(name);
+            string path = Downloader.CheckAppPath(name);
             path = path == null ? "未查找到相关路径" : path;
             return path;
         }
@@ -354,7 +354,7 @@ namespace AppStore.Apps
                        State = 6,
                        errorCode = 1,
                        appDownPro = 0,
-                       Peace = 0
+                       Piece = 0
                    });
                    return;
                }
@@ -415,7 +415,7 @@ namespace AppStore.Apps
             }
             // downloadCallBack must be set through SetCallBack before any send, otherwise this
             // throws.
-            downloadCallBack(data.appName, data.upPercent, data.appDownPro, data.Peace, HasDownSize, TotalSize, data.State, data.errorCode);
+            downloadCallBack(data.appName, data.upPercent, data.appDownPro, data.Piece, HasDownSize, TotalSize, data.State, data.errorCode);
         }
 
 
@@ -432,8 +432,8 @@ namespace AppStore.Apps
             Thread t = new Thread(delegate ()
             {
                 AppNames = null;
-                AppManager.AbortAllDownloadThread();
-                AppManager.AbortAllInstallThread();
+                Downloader.AbortAllDownloadThread();
+                Downloader.AbortAllInstallThread();
                 Console.WriteLine("等待下载线程结束=");
                 // Waits a single 500 ms if download tasks remain; it does not loop until the count
                 // reaches zero.
@@ -443,7 +443,7 @@ namespace AppStore.Apps
                     Thread.Sleep(500);
                 }
                 
-                AppManager.ClearDownloadList();
+                Downloader.ClearDownloadList();
 
                 foreach (AppInfo info in TheAppList)
                 {

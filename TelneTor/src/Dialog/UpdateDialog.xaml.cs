@@ -33,7 +33,7 @@ namespace TelneTor.Dialog
             string setup = Path.Combine(FileTools.MyDownload, "MPCmover_" + UpdateInfo.VersionName + ".exe");
             new Thread(() =>
             {
-                bool ok = new FileDownTask(UpdateInfo.downloadUrl, setup).Run((percent, peace) =>
+                bool ok = new FileDownTask(UpdateInfo.downloadUrl, setup).Run((percent, piece) =>
                     Dispatcher.BeginInvoke(new ThreadStart(() => UpdateInfo.UpProcess = percent)));
                 Dispatcher.BeginInvoke(new ThreadStart(() =>
                 {

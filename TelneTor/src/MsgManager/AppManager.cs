@@ -190,7 +190,7 @@ namespace TelneTor.MsgManager
             bool has = (GetTheAppList(false) ?? new List<OutAppInfo>()).Any(a => a.AppName == appName);
             bool finished = false;
             var plug = PlugManager.GetInstance();
-            plug.SetCallBack((name, process, downPro, peace, size, total, state, errorCode) =>
+            plug.SetCallBack((name, process, downPro, piece, size, total, state, errorCode) =>
             {
                 lock (obj)
                 {
@@ -198,7 +198,7 @@ namespace TelneTor.MsgManager
                     bool end = name == appName && (state == 4 || state == 6);
                     if (!end && name != "")
                     {
-                        callBack?.Invoke(name, process, downPro, peace, size, total, state, errorCode);
+                        callBack?.Invoke(name, process, downPro, piece, size, total, state, errorCode);
                         return;
                     }
                     finished = true;

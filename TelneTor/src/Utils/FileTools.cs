@@ -95,7 +95,7 @@ namespace TelneTor.Utils
             return (unit == 0 ? size.ToString("0") : size.ToString("0.##")) + units[unit];
         }
 
-        public static string GetSizeStrPeace(long bytesPerSec)
+        public static string GetSizeStrPiece(long bytesPerSec)
         {
             return GetSizeStr(bytesPerSec);
         }

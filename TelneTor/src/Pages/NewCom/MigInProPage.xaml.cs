@@ -47,12 +47,12 @@ namespace TelneTor.Pages.NewCom
         /// <param name="name">应用名称</param>
         /// <param name="process">应用进度</param>
         /// <param name="downPro">下载进度</param>
-        /// <param name="peace">已传输量</param>
+        /// <param name="piece">已传输量</param>
         /// <param name="size">文件总大小</param>
         /// <param name="total">文件总个数</param>
         /// <param name="state">状态 1.正在下载应用 2.下载过程中错误 3.已下载应用包 4.下载完成</param>
         /// <param name="errorCode">状态码</param>
-        public void DownloadCallBack(String name, int process, int downPro, long peace, long size, long total, int state, int errorCode)
+        public void DownloadCallBack(String name, int process, int downPro, long piece, long size, long total, int state, int errorCode)
         {
 
             Logcat.WriteLine(name + "===process==" + process + "===downPro==" + downPro + "===state==" + state + "===errorCode==" + errorCode);
@@ -251,7 +251,7 @@ namespace TelneTor.Pages.NewCom
             (Application.Current.Dispatcher).BeginInvoke(DispatcherPriority.Normal, new ThreadStart(() =>
             {
                 migProData.Process = process > 100 ? 100 : process;
-                migProData.Speed = FileTools.GetSizeStrPeace(curFlow) + "/S";
+                migProData.Speed = FileTools.GetSizeStrPiece(curFlow) + "/S";
                 // A zero rate would give no time estimate, so the previous Remainder text stays on
                 // screen.
                 if (curFlow != 0)

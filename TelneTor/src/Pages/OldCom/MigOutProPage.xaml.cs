@@ -64,7 +64,7 @@ namespace TelneTor.Pages.OldCom
                 {
                     migProData.Process = percent > 100 ? 100 : percent;
                 }
-                migProData.Speed = FileTools.GetSizeStrPeace(speed) + "/S";
+                migProData.Speed = FileTools.GetSizeStrPiece(speed) + "/S";
                 // The estimate is refreshed only while speed is nonzero. The remaining size is
                 // TotalSize scaled by the unsent percent, taken as 100 at most like the bar:
                 // 2,000,000,000 bytes at 25% gives 1,500,000,000.
