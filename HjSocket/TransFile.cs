@@ -16,13 +16,13 @@ namespace HjSocket
     /// </summary>
     public class TransFile
     {
-        public delegate void ProgrssInfo(long totalSize, long curCompletedLength, long curFlow);
+        public delegate void ProgressInfo(long totalSize, long curCompletedLength, long curFlow);
         public delegate void TransResInfo(TransResType res, SendFileData file, int index, FileResourceInfo resume);
         public delegate void TransFinish(TransFinishType type);
         public delegate void RevFileName(string name);
 
         /// <summary>About once a second on both sides while a push runs; curFlow is the bytes of that second.</summary>
-        public ProgrssInfo OnProgrssInfo;
+        public ProgressInfo OnProgressInfo;
         /// <summary>Sender: the result of each file, by its index in the pushed list.</summary>
         public TransResInfo OnTransResInfo;
         /// <summary>Sender: the end of a push, or of a cancel.</summary>
@@ -87,7 +87,7 @@ namespace HjSocket
         /// Sends the files on another thread and returns at once. Entries whose DestPath is "" are
         /// already done; a resume entry continues the file at its index.
         /// </summary>
-        public void pushMutilFileEx(List<SendFileData> files, FileDealType deal, long totalSize, long hasSendSize, int reserved, FileResourceInfo[] resume)
+        public void pushMultiFileEx(List<SendFileData> files, FileDealType deal, long totalSize, long hasSendSize, int reserved, FileResourceInfo[] resume)
         {
             cancel = false;
             this.totalSize = totalSize;
@@ -251,7 +251,7 @@ namespace HjSocket
 
         private void Tick()
         {
-            OnProgrssInfo?.Invoke(totalSize, Interlocked.Read(ref completed), Interlocked.Exchange(ref flow, 0));
+            OnProgressInfo?.Invoke(totalSize, Interlocked.Read(ref completed), Interlocked.Exchange(ref flow, 0));
         }
 
         private void AcceptLoop()

@@ -24,7 +24,7 @@ namespace TelneTor.Tests
         {
             sender.OnTransResInfo = (res, file, index, resume) => { lock (results) results.Add(index + ":" + res + (resume == null ? "" : ":" + resume.HasSendLength)); };
             sender.OnTransFinish = type => { finish = type; finished.Set(); };
-            receiver.OnProgrssInfo = (total, done, flow) => { lastTotal = total; lastCompleted = done; };
+            receiver.OnProgressInfo = (total, done, flow) => { lastTotal = total; lastCompleted = done; };
         }
 
         public void Dispose()
@@ -50,7 +50,7 @@ namespace TelneTor.Tests
         {
             finished.Reset();
             long total = files.Sum(f => File.Exists(f.SrcPath) ? new FileInfo(f.SrcPath).Length : 0);
-            sender.pushMutilFileEx(files, deal, total, 0, 0, resume);
+            sender.pushMultiFileEx(files, deal, total, 0, 0, resume);
             Assert.True(finished.Wait(30000));
         }
 
@@ -129,7 +129,7 @@ namespace TelneTor.Tests
             {
                 results.Clear();
                 finished.Reset();
-                sender.pushMutilFileEx(files, FileDealType.Cover, 40 * 1024 * 1024, 0, 0, null);
+                sender.pushMultiFileEx(files, FileDealType.Cover, 40 * 1024 * 1024, 0, 0, null);
                 SpinWait.SpinUntil(() => File.Exists(part) && new FileInfo(part).Length > 0, 10000);
                 sender.DoCancel(type);
                 Assert.True(finished.Wait(30000));

@@ -78,7 +78,7 @@ namespace TelneTor.MsgManager
             transFilesServer = new TransFile();
             transFilesServer.OnRevFileName = name => fileNameFunc?.Invoke(name);
 
-            transFilesServer.OnProgrssInfo = delegate (long totalSize, long curCompletedLength, long curFlow)
+            transFilesServer.OnProgressInfo = delegate (long totalSize, long curCompletedLength, long curFlow)
             {
                 long fixFlow = GetCurFlow(curFlow);
                 processFunc(totalSize, curCompletedLength, fixFlow);

@@ -347,7 +347,7 @@ namespace TelneTor.MsgManager
                     else
                     {
                         TheTaskInfo.CurSendName = GetTheSendFileName(0);
-                        Logcat.Log("pushMutilFileEx==="+data.name);
+                        Logcat.Log("pushMultiFileEx==="+data.name);
                         // The resume data collected so far is passed as an array copy, and the
                         // list is emptied before the push starts so it only gathers NEXT results
                         // for this new push.
@@ -357,7 +357,7 @@ namespace TelneTor.MsgManager
                             TheTaskInfo.FileResInfoList = new List<FileResourceInfo>();
                         }
                         TheTaskInfo.FileResInfoList.Clear();
-                        transFile.pushMutilFileEx(TheTaskInfo.TheSendFileDataList, DefaultDealType,
+                        transFile.pushMultiFileEx(TheTaskInfo.TheSendFileDataList, DefaultDealType,
                         TheTaskInfo.TotalSize, TheTaskInfo.HasSendSize,0, resume);
                     }
                 }
@@ -508,7 +508,7 @@ namespace TelneTor.MsgManager
                 TheTaskInfo.FileResInfoList = new List<FileResourceInfo>();
             }
             TheTaskInfo.FileResInfoList.Clear();
-            transFile.pushMutilFileEx(TheTaskInfo.TheSendFileDataList, DefaultDealType,
+            transFile.pushMultiFileEx(TheTaskInfo.TheSendFileDataList, DefaultDealType,
                 TheTaskInfo.TotalSize, TheTaskInfo.HasSendSize,0, resume);
         }
         public static bool Ping()
@@ -678,10 +678,10 @@ namespace TelneTor.MsgManager
                     catch {}
                 }
             });
-            transFile.OnProgrssInfo = ((long totalSize, long curCompletedLength, long curFlow) =>
+            transFile.OnProgressInfo = ((long totalSize, long curCompletedLength, long curFlow) =>
             {
                 Bios.SleepControl(true);
-                Console.WriteLine("TransFile OnProgrssInfo==== totalSize:"+ totalSize.ToString() + " ==curCompletedLength:"+curCompletedLength.ToString() + " ==curFlow:"+curFlow.ToString());
+                Console.WriteLine("TransFile OnProgressInfo==== totalSize:"+ totalSize.ToString() + " ==curCompletedLength:"+curCompletedLength.ToString() + " ==curFlow:"+curFlow.ToString());
                 TheTaskInfo.HasSendSize = curCompletedLength;
                 // Feeds the raw per-tick flow into GetCurFlow so the displayed speed is a smoothed
                 // average of up to ten samples with a floor of 512000, not the instantaneous
@@ -702,7 +702,7 @@ namespace TelneTor.MsgManager
                 // at 6, 11, 16 and so on, one probe every five silent ticks after the first five.
                 if (LastZoreCount > 5 && LastZoreCount % 5 == 1)
                 {
-                    Logcat.Log("TransFile OnProgrssInfo LastZoreCount==" + LastZoreCount.ToString());
+                    Logcat.Log("TransFile OnProgressInfo LastZoreCount==" + LastZoreCount.ToString());
                     PostManager.PostCheckLive(DealLiveMsgAck);
                 }
                 // Twenty consecutive zero-flow ticks are treated as a lost link and reported to
@@ -710,7 +710,7 @@ namespace TelneTor.MsgManager
                 // zero.
                 if (LastZoreCount >= 20)
                 {
-                    Logcat.Log("TransFile OnProgrssInfo LastZoreCount==" + LastZoreCount.ToString());
+                    Logcat.Log("TransFile OnProgressInfo LastZoreCount==" + LastZoreCount.ToString());
                     // The callback runs on a transfer thread and can arrive while the application
                     // is shutting down, so it must not touch the dispatcher once
                     // Application.Current is gone.
@@ -969,7 +969,7 @@ namespace TelneTor.MsgManager
                 TheTaskInfo.FileResInfoList = new List<FileResourceInfo>();
             }
             TheTaskInfo.FileResInfoList.Clear();
-            transFile.pushMutilFileEx(TheTaskInfo.TheSendFileDataList, (FileDealType)
+            transFile.pushMultiFileEx(TheTaskInfo.TheSendFileDataList, (FileDealType)
                 Properties.Settings.Default.FileCyPath, TheTaskInfo.TotalSize, TheTaskInfo.HasSendSize,0, resume);
             TheTaskInfo.TheState = TheTaskState.TranceFile;
         }
