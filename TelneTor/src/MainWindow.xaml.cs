@@ -312,9 +312,9 @@ namespace TelneTor
             (MainPage.Content as MigInPage)?.StartInstallApp(atask);
         }
 
-        public void DoSysSetTask(bool hasSendCompelete)
+        public void DoSysSetTask(bool hasSendComplete)
         {
-            (MainPage.Content as MigInPage)?.StartDoSysSetTask(hasSendCompelete);
+            (MainPage.Content as MigInPage)?.StartDoSysSetTask(hasSendComplete);
         }
 
         public void SetAllComplete()

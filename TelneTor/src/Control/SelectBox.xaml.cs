@@ -43,10 +43,10 @@ namespace TelneTor.Control
         /// <param name="arg"></param>
         public static void IsEnableChangedCallback(DependencyObject sender, DependencyPropertyChangedEventArgs arg)
         {
-            SelectBox mAVI = (SelectBox)sender;
+            SelectBox selectBox = (SelectBox)sender;
             // SelectData is created in the constructor, so this runs only after construction; the
             // XAML style triggers bind to SelectData.IsEnable, not to this property.
-            mAVI.SelectData.IsEnable = (bool)arg.NewValue;
+            selectBox.SelectData.IsEnable = (bool)arg.NewValue;
         }
 
         /// <summary>
@@ -68,9 +68,9 @@ namespace TelneTor.Control
         /// <param name="arg"></param>
         public static void BtnHeightChangedCallback(DependencyObject sender, DependencyPropertyChangedEventArgs arg)
         {
-            SelectBox mAVI = (SelectBox)sender;
+            SelectBox selectBox = (SelectBox)sender;
             // The height is written straight to the Border rather than through SelectData.
-            mAVI.SelectBtn.Height = (int)arg.NewValue;
+            selectBox.SelectBtn.Height = (int)arg.NewValue;
         }
 
         /// <summary>
@@ -93,10 +93,10 @@ namespace TelneTor.Control
         /// <param name="arg"></param>
         public static void PopWidthChangedCallback(DependencyObject sender, DependencyPropertyChangedEventArgs arg)
         {
-            SelectBox mAVI = (SelectBox)sender;
+            SelectBox selectBox = (SelectBox)sender;
             // The popup Border binds its width to SelectData through the DataContext, so the value
             // is copied there.
-            mAVI.SelectData.PopWidth = (int)arg.NewValue;
+            selectBox.SelectData.PopWidth = (int)arg.NewValue;
         }
 
         /// <summary>
@@ -119,9 +119,9 @@ namespace TelneTor.Control
         /// <param name="arg"></param>
         public static void PopHeightChangedCallback(DependencyObject sender, DependencyPropertyChangedEventArgs arg)
         {
-            SelectBox mAVI = (SelectBox)sender;
+            SelectBox selectBox = (SelectBox)sender;
             // Both the popup Border and the ListBox bind their height to this copy.
-            mAVI.SelectData.PopHeight = (int)arg.NewValue;
+            selectBox.SelectData.PopHeight = (int)arg.NewValue;
         }
 
         /// <summary>
@@ -143,25 +143,25 @@ namespace TelneTor.Control
         /// <param name="arg"></param>
         public static void ItemsChangedCallback(DependencyObject sender, DependencyPropertyChangedEventArgs arg)
         {
-            SelectBox mAVI = (SelectBox)sender;
+            SelectBox selectBox = (SelectBox)sender;
             // Items are rebuilt from scratch on every change, so the list always mirrors the
             // newest ItemsSource and never keeps old entries.
-            mAVI.SelectBoxItems.Clear();
+            selectBox.SelectBoxItems.Clear();
             // The list is first bound to the raw strings so that clearing to null or empty still
             // empties the ListBox before the early return below.
-            List<string> Ss = (List<string>)arg.NewValue;
-            mAVI.ListBox.ItemsSource = Ss;
+            List<string> items = (List<string>)arg.NewValue;
+            selectBox.ListBox.ItemsSource = items;
 
             //item空的情况不用做
-            if (Ss == null || Ss.Count == 0)
+            if (items == null || items.Count == 0)
             {
-                mAVI.SelectLabel.Text = "";
+                selectBox.SelectLabel.Text = "";
                 return;
             }
 
-            foreach (string item in Ss)
+            foreach (string item in items)
             {
-                mAVI.SelectBoxItems.Add(new SelectBoxItem()
+                selectBox.SelectBoxItems.Add(new SelectBoxItem()
                 {
                     ShowLabel = item
                 });
@@ -170,11 +170,11 @@ namespace TelneTor.Control
             // Rebinding to SelectBoxItems gives the item template its ShowLabel binding;
             // SelectedIndex 0 then raises ListBox_SelectionChanged, which sets ItemsSelect to 0
             // and invokes the selection callback.
-            mAVI.ListBox.ItemsSource = mAVI.SelectBoxItems;
-            mAVI.ListBox.SelectedIndex = 0;
+            selectBox.ListBox.ItemsSource = selectBox.SelectBoxItems;
+            selectBox.ListBox.SelectedIndex = 0;
             // The label is set here as well because ItemsSelect may already be 0, in which case no
             // ItemsSelect change callback runs.
-            mAVI.SelectLabel.Text = mAVI.SelectBoxItems[0].ShowLabel;
+            selectBox.SelectLabel.Text = selectBox.SelectBoxItems[0].ShowLabel;
         }
 
         /// <summary>
@@ -196,13 +196,13 @@ namespace TelneTor.Control
         /// <param name="arg"></param>
         public static void ItemsSelectCallback(DependencyObject sender, DependencyPropertyChangedEventArgs arg)
         {
-            SelectBox mAVI = (SelectBox)sender;
-            int Ss = (int)arg.NewValue;
+            SelectBox selectBox = (SelectBox)sender;
+            int index = (int)arg.NewValue;
             // The label follows only an index within the current items; one set before the items
             // are filled leaves it as it is.
-            mAVI.ListBox.SelectedIndex = Ss;
-            if (Ss >= 0 && Ss < mAVI.SelectBoxItems.Count)
-                mAVI.SelectLabel.Text = mAVI.SelectBoxItems[Ss].ShowLabel;
+            selectBox.ListBox.SelectedIndex = index;
+            if (index >= 0 && index < selectBox.SelectBoxItems.Count)
+                selectBox.SelectLabel.Text = selectBox.SelectBoxItems[index].ShowLabel;
         }
 
         /// <summary>

@@ -54,35 +54,34 @@ namespace TelneTor.Control
       return targetSelBoxItemList;
     }
 
-    public static readonly RoutedEvent TargetSelBoxBroadEvnet = EventManager.RegisterRoutedEvent(nameof (TargetSelBoxBroad), RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<object>), typeof (TargetSelBox));
+    public static readonly RoutedEvent TargetSelBoxBroadEvent = EventManager.RegisterRoutedEvent(nameof (TargetSelBoxBroad), RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<object>), typeof (TargetSelBox));
 
     public event RoutedPropertyChangedEventHandler<object> TargetSelBoxBroad
     {
-      add => this.AddHandler(TargetSelBox.TargetSelBoxBroadEvnet, value);
-      remove => this.RemoveHandler(TargetSelBox.TargetSelBoxBroadEvnet, value);
+      add => this.AddHandler(TargetSelBox.TargetSelBoxBroadEvent, value);
+      remove => this.RemoveHandler(TargetSelBox.TargetSelBoxBroadEvent, value);
     }
 
-    public static readonly RoutedEvent TargetSelChangeEvnet = EventManager.RegisterRoutedEvent(nameof (TargetSelChange), RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<object>), typeof (TargetSelBox));
+    public static readonly RoutedEvent TargetSelChangeEvent = EventManager.RegisterRoutedEvent(nameof (TargetSelChange), RoutingStrategy.Bubble, typeof (RoutedPropertyChangedEventHandler<object>), typeof (TargetSelBox));
 
     public event RoutedPropertyChangedEventHandler<object> TargetSelChange
     {
-      add => this.AddHandler(TargetSelBox.TargetSelChangeEvnet, value);
-      remove => this.RemoveHandler(TargetSelBox.TargetSelChangeEvnet, value);
+      add => this.AddHandler(TargetSelBox.TargetSelChangeEvent, value);
+      remove => this.RemoveHandler(TargetSelBox.TargetSelChangeEvent, value);
     }
 
-    public static readonly DependencyProperty SateFlagProperty = DependencyProperty.Register("SateFlag", typeof (int), typeof (TargetSelBox), new PropertyMetadata(new PropertyChangedCallback(TargetSelBox.SateFlagChangedCallback)));
+    public static readonly DependencyProperty StateFlagProperty = DependencyProperty.Register("StateFlag", typeof (int), typeof (TargetSelBox), new PropertyMetadata(new PropertyChangedCallback(TargetSelBox.StateFlagChangedCallback)));
 
-    public int SateFlag
+    public int StateFlag
     {
-      get => (int) this.GetValue(TargetSelBox.SateFlagProperty);
-      set => this.SetValue(TargetSelBox.SateFlagProperty, value);
+      get => (int) this.GetValue(TargetSelBox.StateFlagProperty);
+      set => this.SetValue(TargetSelBox.StateFlagProperty, value);
     }
 
-    public static void SateFlagChangedCallback(
+    public static void StateFlagChangedCallback(
       DependencyObject sender,
       DependencyPropertyChangedEventArgs arg)
     {
-      TargetSelBox targetSelBox = (TargetSelBox) sender;
     }
 
     public static readonly DependencyProperty PopupShowProperty = DependencyProperty.Register("PopupShow", typeof (bool), typeof (TargetSelBox), new PropertyMetadata(new PropertyChangedCallback(TargetSelBox.PopupShowChangedCallback)));
@@ -212,7 +211,7 @@ namespace TelneTor.Control
       targetSelBox.SelectLabel.Text = targetSelBox.TargetSelBoxItems[newValue].ShowLabel;
       // The old and new values are always 0 and 1, not indices, so handlers should read
       // TargetDriver instead.
-      RoutedPropertyChangedEventArgs<object> args = new RoutedPropertyChangedEventArgs<object>(0, 1, TargetSelBox.TargetSelChangeEvnet);
+      RoutedPropertyChangedEventArgs<object> args = new RoutedPropertyChangedEventArgs<object>(0, 1, TargetSelBox.TargetSelChangeEvent);
       targetSelBox.RaiseEvent(args);
     }
 
@@ -265,8 +264,8 @@ namespace TelneTor.Control
 
     private void Button_Click(object sender, RoutedEventArgs e)
     {
-      // SateFlag 1 locks the control: clicks neither open nor close the list.
-      if (this.SateFlag == 1)
+      // StateFlag 1 locks the control: clicks neither open nor close the list.
+      if (this.StateFlag == 1)
         return;
       if (this.PopupShow)
       {
@@ -276,7 +275,7 @@ namespace TelneTor.Control
       {
         // Raised only when opening, before PopupShow becomes true, so handlers run while this list
         // is still closed.
-        this.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(0, 1, TargetSelBox.TargetSelBoxBroadEvnet));
+        this.RaiseEvent(new RoutedPropertyChangedEventArgs<object>(0, 1, TargetSelBox.TargetSelBoxBroadEvent));
         this.PopupShow = true;
       }
     }

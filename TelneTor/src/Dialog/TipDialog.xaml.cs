@@ -33,7 +33,7 @@ namespace TelneTor.Dialog
         {
             if (Owner == null)
             {
-                ShawdowPart.Visibility = Visibility.Hidden;
+                ShadowPart.Visibility = Visibility.Hidden;
             }
             // Fields are copied on Loaded, so they must be set before ShowDialog.
             TipLabel.Text = TipStr;

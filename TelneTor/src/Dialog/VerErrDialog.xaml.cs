@@ -21,7 +21,7 @@ namespace TelneTor.Dialog
         {
             if (Owner == null)
             {
-                ShawdowPart.Visibility = Visibility.Hidden;
+                ShadowPart.Visibility = Visibility.Hidden;
             }
             TipLabel.Text = TipStr;
         }

@@ -28,7 +28,7 @@ namespace TelneTor.MsgDeal
         /// <summary>
         /// Sent as comName in every request unless a caller passes its own value.
         /// </summary>
-        public static string ComMame= Bios.Model;
+        public static string ComName= Bios.Model;
 
         /// <summary>
         /// Counts consecutive "SE" replies across all calls, not per message.
@@ -44,16 +44,16 @@ namespace TelneTor.MsgDeal
 
         private static void PostSimpleMsg(string code, string taskID,DealMsgAck ack, string needTime = "")
         {
-            PostSimpleMsg(code,taskID, ComMame,ack, needTime);
+            PostSimpleMsg(code,taskID, ComName,ack, needTime);
         }
 
         /// <summary>
-        /// The ComMame parameter hides the field, so callers can put something other than the
+        /// The ComName parameter hides the field, so callers can put something other than the
         /// machine name into comName.
         /// </summary>
-        private static void PostSimpleMsg(string code, string taskID, string ComMame, DealMsgAck ack, string needTime = "")
+        private static void PostSimpleMsg(string code, string taskID, string ComName, DealMsgAck ack, string needTime = "")
         {
-            SimpleMsgReq req = new SimpleMsgReq { taskId = taskID , comName = ComMame, needTime = needTime };
+            SimpleMsgReq req = new SimpleMsgReq { taskId = taskID , comName = ComName, needTime = needTime };
             // Resends until the callback accepts a reply, the stop flag is set, or "SE" is
             // returned six times in a row. The flag is checked before the first send, so nothing
             // goes out while it is set.
@@ -173,14 +173,14 @@ namespace TelneTor.MsgDeal
         /// <summary>
         /// Sets the stop flag first so running PostSimpleMsg loops end, then retries this message
         /// without watching the flag. It ends only on an accepted reply, "SE", or the first send
-        /// when qiukReturn is true.
+        /// when quickReturn is true.
         /// </summary>
-        private static void PostOverMsg(string code, string taskID, DealMsgAck ack, bool qiukReturn=false)
+        private static void PostOverMsg(string code, string taskID, DealMsgAck ack, bool quickReturn=false)
         {
             MigOutTaskComplete = true;
             while (true)
             {
-                SimpleMsgReq req = new SimpleMsgReq { taskId = taskID , comName = ComMame};
+                SimpleMsgReq req = new SimpleMsgReq { taskId = taskID , comName = ComName};
                 PostMsgData<SimpleMsgReq> dataInfo = new PostMsgData<SimpleMsgReq>
                 {
                     code = code,
@@ -192,7 +192,7 @@ namespace TelneTor.MsgDeal
                 {
                     return;
                 }
-                if (qiukReturn)
+                if (quickReturn)
                 {
                     return;
                 }
@@ -245,9 +245,9 @@ namespace TelneTor.MsgDeal
             PostSimpleMsg("checkLive", "", ack);
         }
 
-        public static void PostTaskIdMesage(DealMsgAck dealAck)
+        public static void PostTaskIdMessage(DealMsgAck dealAck)
         {
-            Logcat.WriteLine("PostTaskIdMesage====>" + TelneTor.Properties.Settings.Default.LastMigId);
+            Logcat.WriteLine("PostTaskIdMessage====>" + TelneTor.Properties.Settings.Default.LastMigId);
             // The taskId field carries JSON (version plus the saved task id), not a plain id.
             string arg =(new MsgVersion { version = MagicNet.VERSION, taskId = TelneTor.Properties.Settings.Default.LastMigId }).ObjectToJson();
             PostSimpleMsg("taskID", arg, dealAck);
@@ -307,7 +307,7 @@ namespace TelneTor.MsgDeal
         #endregion
 
         #region --------------------------任务结束-----------------------------------
-        private static bool DealCompletekAck(SimpleMsgAck ack)
+        private static bool DealCompleteAck(SimpleMsgAck ack)
         {
             // Result 0 means done. On any other result the 3s sleep plus PostOverMsg's 2s wait
             // spaces retries about 5s apart.
@@ -339,11 +339,11 @@ namespace TelneTor.MsgDeal
         /// </summary>
         public static void PostCompleteSucCheck()
         {
-            // A successful finish clears and saves the id, so PostTaskIdMesage later reports no
+            // A successful finish clears and saves the id, so PostTaskIdMessage later reports no
             // task to resume.
             TelneTor.Properties.Settings.Default.LastMigId = "";
             TelneTor.Properties.Settings.Default.Save();
-            PostOverMsg("completeCheck", "", DealCompletekAck);
+            PostOverMsg("completeCheck", "", DealCompleteAck);
         }
 
         /// <summary>
@@ -351,10 +351,10 @@ namespace TelneTor.MsgDeal
         /// </summary>
         public static void PostCompleteStopCheck()
         {
-            // A stopped task keeps its id saved, and PostTaskIdMesage sends it on the next link.
+            // A stopped task keeps its id saved, and PostTaskIdMessage sends it on the next link.
             TelneTor.Properties.Settings.Default.LastMigId = SendFileManager.TheTaskInfo.Id;
             TelneTor.Properties.Settings.Default.Save();
-            PostOverMsg("completeCheck", SendFileManager.TheTaskInfo.Id, DealCompletekAck);
+            PostOverMsg("completeCheck", SendFileManager.TheTaskInfo.Id, DealCompleteAck);
         }
         #endregion
 

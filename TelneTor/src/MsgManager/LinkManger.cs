@@ -15,17 +15,17 @@ namespace TelneTor.MsgManager
 
         public Thread ScanThread;
         public int ScanCount = 0;
-        bool ThreadRuning = false;
+        bool ThreadRunning = false;
 
         /// <summary>
-        /// Blocks the caller until the scan thread has cleared ThreadRuning, checking every 500 ms.
+        /// Blocks the caller until the scan thread has cleared ThreadRunning, checking every 500 ms.
         /// TaskRun is never set back to true, so a later StartScanWifi on this instance leaves its
         /// loop at the first check.
         /// </summary>
         public void StopScan()
         {
             TaskRun = false;
-            while (ThreadRuning)
+            while (ThreadRunning)
             {
                 try
                 {
@@ -42,14 +42,14 @@ namespace TelneTor.MsgManager
         /// </summary>
         public List<string> GetPrePoints()
         {
-            string pp = ToolManager.Logcat.GetConfig("points");
-            if (string.IsNullOrEmpty(pp))
+            string saved = ToolManager.Logcat.GetConfig("points");
+            if (string.IsNullOrEmpty(saved))
             {
                 return new List<string>();
             }
             else
             {
-                return new List<string>(pp.Split(','));
+                return new List<string>(saved.Split(','));
             }
         }
 
@@ -67,14 +67,14 @@ namespace TelneTor.MsgManager
         public static void SavePrePoints(string p)
         {
             List<string> points;
-            string pp = ToolManager.Logcat.GetConfig("points");
-            if (string.IsNullOrEmpty(pp))
+            string saved = ToolManager.Logcat.GetConfig("points");
+            if (string.IsNullOrEmpty(saved))
             {
                 points = new List<string>();
             }
             else
             {
-                points = new List<string>(pp.Split(','));
+                points = new List<string>(saved.Split(','));
             }
             if (points.Count > 5)
             {
@@ -94,11 +94,11 @@ namespace TelneTor.MsgManager
         {
             ScanCount = 0;
             // The async delegate returns to the thread pool at its first await, so the rest of the
-            // body runs off ScanThread. ThreadRuning, not the thread's state, is what StopScan
+            // body runs off ScanThread. ThreadRunning, not the thread's state, is what StopScan
             // waits on.
             ScanThread = new Thread(async delegate ()
             {
-                ThreadRuning = true;
+                ThreadRunning = true;
                 try
                 {
 
@@ -106,13 +106,13 @@ namespace TelneTor.MsgManager
                     // scan silently.
                     if (string.IsNullOrEmpty(await WlanLinker.GetWifiPointPre(listener, GetPrePoints())))
                     {
-                        ThreadRuning = false;
+                        ThreadRunning = false;
                         return;
                     }
                     List<WlanLinker.LinkData> points = WlanLinker.GetWifiPoint(0, true);
                     if (DealSsidPoints(points, name))
                     {
-                        ThreadRuning = false;
+                        ThreadRunning = false;
                         return;
                     }
 
@@ -131,7 +131,7 @@ namespace TelneTor.MsgManager
                         // takes effect before the next WLAN call.
                         if (!TaskRun)
                         {
-                            ThreadRuning = false;
+                            ThreadRunning = false;
                             return;
                         }
                         System.Console.WriteLine("======StartScanWifi===2==");
@@ -153,7 +153,7 @@ namespace TelneTor.MsgManager
                         }
                         if (!TaskRun)
                         {
-                            ThreadRuning = false;
+                            ThreadRunning = false;
                             return;
                         }
                         System.Console.WriteLine("======StartScanWifi===3==");
@@ -165,20 +165,20 @@ namespace TelneTor.MsgManager
                             Thread.Sleep(500);
                             if (!TaskRun)
                             {
-                                ThreadRuning = false;
+                                ThreadRunning = false;
                                 return;
                             }
                             points = WlanLinker.GetWifiPoint(ScanCount, false);
                         }
                         if (!TaskRun)
                         {
-                            ThreadRuning = false;
+                            ThreadRunning = false;
                             return;
                         }
                         System.Console.WriteLine("======StartScanWifi===4==");
                         if (DealSsidPoints(points, name))
                         {
-                            ThreadRuning = false;
+                            ThreadRunning = false;
                             return;
                         };
                         System.Console.WriteLine("======StartScanWifi===6==");
@@ -186,7 +186,7 @@ namespace TelneTor.MsgManager
                     }
                     if (!TaskRun)
                     {
-                        ThreadRuning = false;
+                        ThreadRunning = false;
                         return;
                     }
                     result(points);
@@ -196,7 +196,7 @@ namespace TelneTor.MsgManager
                     ToolManager.Logcat.Log(e);
                     if (App.Current == null)
                     {
-                        ThreadRuning = false;
+                        ThreadRunning = false;
                         return;
                     }
                     await App.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() =>
@@ -206,7 +206,7 @@ namespace TelneTor.MsgManager
                     }));
                 }
 
-                ThreadRuning = false;
+                ThreadRunning = false;
             })
             {
                 IsBackground = true,

@@ -189,7 +189,7 @@ namespace TelneTor.MsgManager
         public int Flag { get; set; }
         public int Type { get; set; }
         public int HasSend { get; set; }
-        public long TotleSize { get; set; }	
+        public long TotalSize { get; set; }	
         public long Size {  get; set; }
         private int targetDriver = 0;
         public int TargetDriver

@@ -15,7 +15,7 @@ namespace TelneTor.MsgManager
     class RevFileManager
     {
         private static TransFile transFilesServer;
-        public static int LastZoreCount = 0;
+        public static int LastZeroCount = 0;
         public static bool HasNoNet = false;
         private static List<long> CurFlowList = new List<long>();
         private static long LastFlowSize = 0;
@@ -85,20 +85,20 @@ namespace TelneTor.MsgManager
                 ToolManager.Bios.SleepControl(true);
                 if (curFlow == 0)
                 {
-                    LastZoreCount++;
+                    LastZeroCount++;
                 }
                 else
                 {
-                    LastZoreCount = 0;
+                    LastZeroCount = 0;
                 }
 
                 // Pings on the 6th, 11th, 16th and so on consecutive zero-flow ticks. A failed
                 // ping sets HasNoNet and notifies the main window.
-                if (LastZoreCount > 5 && LastZoreCount % 5 == 1)
+                if (LastZeroCount > 5 && LastZeroCount % 5 == 1)
                 {
-                    ToolManager.Logcat.Log("SetRevFileCallback---LastZoreCount--" + LastZoreCount);
+                    ToolManager.Logcat.Log("SetRevFileCallback---LastZeroCount--" + LastZeroCount);
                     HasNoNet = Ping();
-                    if (HasNoNet && LastZoreCount > 5)
+                    if (HasNoNet && LastZeroCount > 5)
                     {
                         if (App.Current == null) return;
                         App.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() =>
@@ -116,9 +116,9 @@ namespace TelneTor.MsgManager
 
                 // From 20 consecutive zero ticks onward, the window is notified on every tick
                 // whether or not the ping succeeds.
-                if (LastZoreCount >= 20)
+                if (LastZeroCount >= 20)
                 {
-                    ToolManager.Logcat.Log("SetRevFileCallback---LastZoreCount--" + LastZoreCount);
+                    ToolManager.Logcat.Log("SetRevFileCallback---LastZeroCount--" + LastZeroCount);
                     if (App.Current == null) return;
                     App.Current.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ThreadStart(() =>
                     {

@@ -22,7 +22,7 @@ namespace TelneTor.MsgManager
         //app task 3:1,2,-1   -1 未开启   1 成功  2 失败
         //data temp 2:1,2   1 成功  2 失败
         public static bool MigInTaskComplete = false;
-        public static int AppIntallState = 0;
+        public static int AppInstallState = 0;
         public static int SysSetIndex = -1;
         public static string OldComName = "";
         public static string Remainder = "";
@@ -39,7 +39,7 @@ namespace TelneTor.MsgManager
         /// Counts consecutive empty messages. After the sixth in a row an empty reply is returned,
         /// and any non-empty message resets the count.
         /// </summary>
-        private static int EmMsgCount = 0;
+        private static int EmptyMsgCount = 0;
 
         private static bool TaskVersionError = false;
 
@@ -84,9 +84,9 @@ namespace TelneTor.MsgManager
 
             if (string.IsNullOrEmpty(msg))
             {
-                if (EmMsgCount < 5)
+                if (EmptyMsgCount < 5)
                 {
-                    EmMsgCount += 1;
+                    EmptyMsgCount += 1;
                 }
                 else
                 {
@@ -97,7 +97,7 @@ namespace TelneTor.MsgManager
             }
             else
             {
-                EmMsgCount = 0;
+                EmptyMsgCount = 0;
             }
 
 
@@ -202,7 +202,7 @@ namespace TelneTor.MsgManager
                 {
                     DesInfoState = 1;
 
-                    System.Threading.Thread aa = new System.Threading.Thread(() =>
+                    System.Threading.Thread worker = new System.Threading.Thread(() =>
                     {
                         string dirvers = FileTools.GetDrivesStr();
 
@@ -251,7 +251,7 @@ namespace TelneTor.MsgManager
                     }
                    )
                     { IsBackground = true };
-                    aa.Start();
+                    worker.Start();
                 }
                 else if (DesInfoState == 2)
                 {
@@ -416,12 +416,12 @@ namespace TelneTor.MsgManager
             {
 
                 ToolManager.Logcat.Log("appInstallByIndexCheck app====" + postMsg.data.taskId);
-                ToolManager.Logcat.Log("appInstallByIndexCheck====" + AppIntallState.ToString());
+                ToolManager.Logcat.Log("appInstallByIndexCheck====" + AppInstallState.ToString());
                 //首次发包
-                if (AppIntallState == 0)
+                if (AppInstallState == 0)
                 {
 
-                    AppIntallState = 2;
+                    AppInstallState = 2;
                     msgSigAppInfo = null;
 
                     AppInfoTask appInfoTask = (AppInfoTask)Strings.JsonToObject(postMsg.data.taskId, new AppInfoTask());
@@ -435,11 +435,11 @@ namespace TelneTor.MsgManager
 
                         }));
                 }
-                else if (AppIntallState == 1)
+                else if (AppInstallState == 1)
                 {
                     // Goes back to 0 so the next check can start a new install. The finished reply
                     // uses result 1 and forces the progress to 100.
-                    AppIntallState = 0;
+                    AppInstallState = 0;
 
                     if (msgSigAppInfo == null)
                     {
@@ -451,7 +451,7 @@ namespace TelneTor.MsgManager
                     string reply = Strings.ObjectToJson(msgSigAppInfo);
                     return MakeAckMsg(postMsg.code, postMsg.index, 1, reply);
                 }
-                else if (AppIntallState == 2)
+                else if (AppInstallState == 2)
                 {
 
                     //app进度返回
@@ -473,7 +473,7 @@ namespace TelneTor.MsgManager
             {
 
                 DesInfoState = 0;
-                AppIntallState = 0;
+                AppInstallState = 0;
 
                 // Passes true, which appears to ask for the app list to be rebuilt before the next
                 // getDesInfo. DesInfoState is reset above so the description is gathered again.
@@ -570,7 +570,7 @@ namespace TelneTor.MsgManager
             {
                 // Resets the counter kept by RevFileManager each time the sender reports it is
                 // alive.
-                RevFileManager.LastZoreCount = 0;
+                RevFileManager.LastZeroCount = 0;
 
                 return MakeAckMsg(postMsg.code, postMsg.index, 0);
             }

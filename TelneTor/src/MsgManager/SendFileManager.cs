@@ -28,7 +28,7 @@ namespace TelneTor.MsgManager
 
         private static bool OverHasOver = false;
 
-        public delegate void SendInfoUpData(TheTaskState taskSate,
+        public delegate void SendInfoUpData(TheTaskState taskState,
             string appInfo, string appPro,string curFile, int percent, long speed,int result);
         static SendInfoUpData SendInfoUpDataFunc;
 
@@ -40,7 +40,7 @@ namespace TelneTor.MsgManager
         public static bool appNeedSendCountSet = false;
         private static int appNeedSendCount = 0;
         private static string TheAppTip = "";
-        static int LastZoreCount = 0;
+        static int LastZeroCount = 0;
         static List<long> CurFlowList = new List<long>();
         static long LastFlowSize = 0;
 
@@ -143,7 +143,7 @@ namespace TelneTor.MsgManager
             StartTransTask(); 
             SendStateChangedFunc(TheTaskInfo.TheState);
         }
-        private static void CreateTheFilesSendDAtaList(DirData data)
+        private static void CreateTheFilesSendDataList(DirData data)
         {
             // An out-of-range drive choice falls back to the first target drive so the index into
             // TargetDriverList below is always valid.
@@ -190,7 +190,7 @@ namespace TelneTor.MsgManager
                 }
                 foreach (DirData dirs in data.ChildrenDir)
                 {
-                    CreateTheFilesSendDAtaList(dirs);
+                    CreateTheFilesSendDataList(dirs);
                 }
             }
         }
@@ -244,7 +244,7 @@ namespace TelneTor.MsgManager
             }
             foreach (DirData data in TheTaskInfo.TheFiles)
             {
-                CreateTheFilesSendDAtaList(data);
+                CreateTheFilesSendDataList(data);
             }
             StartTransTheFileOne();
         }
@@ -547,7 +547,7 @@ namespace TelneTor.MsgManager
         }
         public static bool DealLiveMsgAck(SimpleMsgAck ack)
         {
-            LastZoreCount = 0;
+            LastZeroCount = 0;
             return true;
         }
         public static long GetCurFlow(long flow)
@@ -618,7 +618,7 @@ namespace TelneTor.MsgManager
                 return;
             }
             transFile = new TransFile(SocketManager.TcpLinker.TheServerIp);
-            transFile.OnTransResInfo = ((TransResType trasnRes, SendFileData fileData, int index, FileResourceInfo reResourceInfo) =>
+            transFile.OnTransResInfo = ((TransResType transRes, SendFileData fileData, int index, FileResourceInfo reResourceInfo) =>
             {
                 // Transfer callbacks may arrive from another thread; the lock keeps
                 // FileResInfoList and the counters consistent between them.
@@ -626,11 +626,11 @@ namespace TelneTor.MsgManager
                 {
                     try
                     {
-                        Console.WriteLine("TransFile OnTransResInfo======" + trasnRes.ToString() + "===index:" + index.ToString());
+                        Console.WriteLine("TransFile OnTransResInfo======" + transRes.ToString() + "===index:" + index.ToString());
                         // NEXT reports a partial resource for the file at index, kept so a later
                         // push can resume it; every other result means the file at index is done,
                         // successfully or not.
-                        if (trasnRes == TransResType.NEXT)
+                        if (transRes == TransResType.NEXT)
                         {
                             if (reResourceInfo != null)
                             {
@@ -641,7 +641,7 @@ namespace TelneTor.MsgManager
                         }
                         else
                         {
-                            if (trasnRes == TransResType.SUC)
+                            if (transRes == TransResType.SUC)
                             {
                                 // The system configuration file written by CreateAndSendTheFileSys
                                 // is excluded from HasSendCount so only user-selected items are
@@ -692,25 +692,25 @@ namespace TelneTor.MsgManager
                 SendInfoUpDataFunc?.Invoke(TheTaskInfo.TheState,null,null,TheTaskInfo.CurSendName, TheTaskInfo.TotalSize == 0 ? 100 : (int)(TheTaskInfo.HasSendSize * 100 / TheTaskInfo.TotalSize), curshowflow,0);
                 if (curFlow == 0)
                 {
-                    LastZoreCount += 1;
+                    LastZeroCount += 1;
                 }
                 else
                 {
-                    LastZoreCount = 0;
+                    LastZeroCount = 0;
                 }
-                // With LastZoreCount counting consecutive zero-flow ticks, this fires a live check
+                // With LastZeroCount counting consecutive zero-flow ticks, this fires a live check
                 // at 6, 11, 16 and so on, one probe every five silent ticks after the first five.
-                if (LastZoreCount > 5 && LastZoreCount % 5 == 1)
+                if (LastZeroCount > 5 && LastZeroCount % 5 == 1)
                 {
-                    Logcat.Log("TransFile OnProgressInfo LastZoreCount==" + LastZoreCount.ToString());
+                    Logcat.Log("TransFile OnProgressInfo LastZeroCount==" + LastZeroCount.ToString());
                     PostManager.PostCheckLive(DealLiveMsgAck);
                 }
                 // Twenty consecutive zero-flow ticks are treated as a lost link and reported to
                 // the main window; any non-zero tick or a live-check ack resets the counter to
                 // zero.
-                if (LastZoreCount >= 20)
+                if (LastZeroCount >= 20)
                 {
-                    Logcat.Log("TransFile OnProgressInfo LastZoreCount==" + LastZoreCount.ToString());
+                    Logcat.Log("TransFile OnProgressInfo LastZeroCount==" + LastZeroCount.ToString());
                     // The callback runs on a transfer thread and can arrive while the application
                     // is shutting down, so it must not touch the dispatcher once
                     // Application.Current is gone.
@@ -852,7 +852,7 @@ namespace TelneTor.MsgManager
                 }
                 foreach (DirData data in TheTaskInfo.TheFiles)
                 {
-                    CreateTheFilesSendDAtaList(data);
+                    CreateTheFilesSendDataList(data);
                 }
                 taskState = TheTaskState.TranceFile;
             }
@@ -1437,7 +1437,7 @@ namespace TelneTor.MsgManager
                 }
                 foreach (DirData data in TheTaskInfo.TheFiles)
                 {
-                    CreateTheFilesSendDAtaList(data);
+                    CreateTheFilesSendDataList(data);
                 }
                 taskState = TheTaskState.TranceFile;
             }

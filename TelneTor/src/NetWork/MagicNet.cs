@@ -20,7 +20,7 @@ namespace TelneTor.NetWork
             return Strings.MD5("D" + DateTime.UtcNow.Ticks);
         }
 
-        public static string GetPriVerion()
+        public static string GetPriVersion()
         {
             var code = AppMaps.GetConfig("mi_asst_privacy_version");
             // A missing setting or an empty value yields null, so callers can tell "no remote
@@ -52,9 +52,9 @@ namespace TelneTor.NetWork
         {
             var priver = new UpPriverReq();
             priver.privacyVersion = version;
-            var paramss = Strings.ObjectToJson(priver);
+            var json = Strings.ObjectToJson(priver);
             // Blocks the caller until the upload completes; the call result is discarded.
-            Task.Run(() => NetWorks.CreateTheNetTask<ConfigNoRes>("/asstPrivacy/add", paramss))
+            Task.Run(() => NetWorks.CreateTheNetTask<ConfigNoRes>("/asstPrivacy/add", json))
                 .Wait();
         }
 
@@ -64,10 +64,10 @@ namespace TelneTor.NetWork
             req.content = content;
             req.mobile = mobile;
             req.versionName = VERSION;
-            var paramss = Strings.ObjectToJson(req);
+            var json = Strings.ObjectToJson(req);
             // Runs the request on the thread pool and waits on it, so the caller's thread is held
             // until the server replies.
-            var tsk = Task.Run(() => NetWorks.CreateTheNetTask<string>("/asstFeedback/encRAInsert", paramss));
+            var tsk = Task.Run(() => NetWorks.CreateTheNetTask<string>("/asstFeedback/encRAInsert", json));
             tsk.Wait();
             return tsk.Result;
         }

@@ -15,7 +15,7 @@ namespace TelneTor.Pages.Common
         /// <summary>
         /// Set to true here and not read by the code shown.
         /// </summary>
-        private bool CanChangSet = true;
+        private bool CanChangeSet = true;
 
         public SettingPage()
         {

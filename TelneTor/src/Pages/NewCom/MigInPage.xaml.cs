@@ -31,7 +31,7 @@ namespace TelneTor.Pages.NewCom
         }
 
         /// <summary>The settings are applied alike whether or not apps follow.</summary>
-        public void StartDoSysSetTask(bool hasSendCompelete)
+        public void StartDoSysSetTask(bool hasSendComplete)
         {
             proPage.StartDoSysSetTask();
         }

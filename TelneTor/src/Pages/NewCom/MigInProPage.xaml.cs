@@ -182,13 +182,13 @@ namespace TelneTor.Pages.NewCom
             RevManager.msgSigAppInfo = msgApp;
             // Runs after the result is stored in msgSigAppInfo, so a reader that sees state 1
             // finds this app's result.
-            RevManager.AppIntallState = 1;
+            RevManager.AppInstallState = 1;
         }
         /// <summary>
         /// 开始安装应用
         /// </summary>
-        /// <param name="ataske"></param>
-        public void StartInstallApp(AppInfoTask ataske)
+        /// <param name="task"></param>
+        public void StartInstallApp(AppInfoTask task)
         {
             new Thread(new ThreadStart(() =>
             {
@@ -199,11 +199,11 @@ namespace TelneTor.Pages.NewCom
                     FileTranceLabel.Visibility = Visibility.Collapsed;
                     AppWaitLabel.Visibility = Visibility.Visible;
                     // Tip and name are joined with no separator.
-                    migProData.AppInfo = ataske.appTip + ataske.appName;
+                    migProData.AppInfo = task.appTip + task.appName;
 
 
                 }));
-                AppManager.Instance.StartInstallApp(ataske.appName, new AppStore.InterFace.DownloadCallBack(DownloadCallBack), new AppManager.OneAppTaskComplete(OneAppTaskComplete));
+                AppManager.Instance.StartInstallApp(task.appName, new AppStore.InterFace.DownloadCallBack(DownloadCallBack), new AppManager.OneAppTaskComplete(OneAppTaskComplete));
             })) { IsBackground = true }.Start();
         }
 
@@ -326,32 +326,32 @@ namespace TelneTor.Pages.NewCom
                 OnPropertyChanged(new PropertyChangedEventArgs("SrcComName"));
         }
         }
-        private string curStcepInfo;
+        private string curStepInfo;
 
         public string CurStepInfo
         {
             get
             {
-                return curStcepInfo;
+                return curStepInfo;
             }
             set
             {
-                curStcepInfo = value;
+                curStepInfo = value;
                 OnPropertyChanged(new PropertyChangedEventArgs("CurStepInfo"));
             }
         }
 
-        private string curAppStcepInfo;
+        private string curAppStepInfo;
 
         public string CurAppStepInfo
         {
             get
             {
-                return curAppStcepInfo;
+                return curAppStepInfo;
             }
             set
             {
-                curAppStcepInfo = value;
+                curAppStepInfo = value;
                 OnPropertyChanged(new PropertyChangedEventArgs("CurAppStepInfo"));
             }
         }

@@ -86,7 +86,7 @@ namespace TelneTor.Pages.OldCom
 
         public void DealWaitingNewComMsg()
         {
-            TelneTor.MsgDeal.PostManager.PostTaskIdMesage(DealTaskIDAck);
+            TelneTor.MsgDeal.PostManager.PostTaskIdMessage(DealTaskIDAck);
         }
 
         private void GoNextPage()

@@ -34,14 +34,14 @@ namespace TelneTor.Pages.OldCom
             this.DataContext = migProData;
         }
 
-        public void SendInfoUpData(MsgManager.TheTaskState taskSate, string appInfo, string appPro, string curFile, int percent, long speed, int result)
+        public void SendInfoUpData(MsgManager.TheTaskState taskState, string appInfo, string appPro, string curFile, int percent, long speed, int result)
         {
             // No dispatcher is left once Application.Current is null, so the update is dropped.
             if (Application.Current == null)
                 return;
             Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new ThreadStart(delegate
             {
-                if (taskSate == TheTaskState.DealApp)
+                if (taskState == TheTaskState.DealApp)
                 {
                     FileTranceLabel.Visibility = Visibility.Collapsed;
                     AppWaitLabel.Visibility = Visibility.Visible;

@@ -36,7 +36,7 @@ namespace TelneTor.Pages.SubPage
         private void Page_Loaded(object sender, RoutedEventArgs e)
         {
             FailSysPageData fdata = new FailSysPageData();
-            BindingList<FailSysData> failSystList = new BindingList<FailSysData>();
+            BindingList<FailSysData> failSysList = new BindingList<FailSysData>();
             // Each failed setting gets the help tip of the first entry in TheSysShowList with the
             // same SysName; with no match the tip stays an empty string, so a row is still shown.
             foreach(SysData data in TheTaskInfo.FailSysList)
@@ -49,11 +49,11 @@ namespace TelneTor.Pages.SubPage
                         erroTip = info.ErroTip; break;
                     }
                 }
-                failSystList.Add(new FailSysData{ SysName = data.SysName, ErroTip = erroTip});
+                failSysList.Add(new FailSysData{ SysName = data.SysName, ErroTip = erroTip});
             }
             
-            fdata.FailSysData = failSystList;
-            fdata.Count = failSystList.Count;
+            fdata.FailSysData = failSysList;
+            fdata.Count = failSysList.Count;
             fdata.NewComName = PostManager.NewComName;
             this.DataContext = fdata;
         }
