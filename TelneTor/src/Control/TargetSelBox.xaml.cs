@@ -169,8 +169,8 @@ namespace TelneTor.Control
           targetSelBox.TargetSelBoxItems.Add(targetSelBoxItem);
         // An out-of-range TargetDriver shows the first item's label without changing TargetDriver.
         // For example, TargetDriver 5 with 3 items shows item 0.
-        int num = targetSelBox.TargetDriver < 0 || targetSelBox.TargetDriver >= targetSelBox.TargetSelBoxItems.Count ? 0 : targetSelBox.TargetDriver;
-        targetSelBox.SelectLabel.Text = targetSelBox.TargetSelBoxItems[num].ShowLabel;
+        int index = targetSelBox.TargetDriver < 0 || targetSelBox.TargetDriver >= targetSelBox.TargetSelBoxItems.Count ? 0 : targetSelBox.TargetDriver;
+        targetSelBox.SelectLabel.Text = targetSelBox.TargetSelBoxItems[index].ShowLabel;
       }
     }
 

@@ -737,8 +737,7 @@ namespace TelneTor.MsgManager
             {
                 Logcat.Log("========TransFile OnTransFinish TransFinishType============" + type.ToString());
                 Logcat.Log("========TransFile OnTransFinish TaskStopType============"+ TaskStopType.ToString());
-                // OverHasOver is only read here in the shown code, so while it is true every
-                // finish event is ignored.
+                // While OverHasOver is true every finish event is ignored; nothing sets it.
                 if (OverHasOver)
                 {
                     return;
